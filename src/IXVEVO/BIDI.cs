@@ -1,0 +1,4 @@
+namespace IXVEVO {
+    partial class BIDI {
+    }
+}
