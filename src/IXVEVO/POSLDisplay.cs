@@ -299,7 +299,7 @@ namespace IXVEVO
                 // The registry list alternates port and id. RS232 only checks whether its
                 // configured port appears in it.
                 for (int i = 0; i < sPortList.Length; i += 2)
-                    if (sPortList[i] == sPort) PortType = 1;
+                    if (string.Equals(sPortList[i], sPort, StringComparison.OrdinalIgnoreCase)) PortType = 1;
             }
             else
             {
@@ -2231,7 +2231,7 @@ namespace IXVEVO
 
             if (!Claimed) return ResultCode = (int)Constant.OposResults.OPOS_E_NOTCLAIMED;
             if (!DeviceEnabled) return ResultCode = (int)Constant.OposResults.OPOS_E_DISABLED;
-            pChar = CSwin[CurrentWindow].Data[CursorRow, CursorColumn, 0];
+            pChar = CSwin[CurrentWindow].Data[CSwin[CurrentWindow].CursorRow, CSwin[CurrentWindow].CursorColumn, 0];
             return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
         }
         #endregion
@@ -2813,8 +2813,7 @@ namespace IXVEVO
         }
         private byte BinaryConversionNibble(byte b0, byte b1)
         {
-            // The low nibble is b1-48, which is correct only for digits 0-9.
-            byte b = (byte) ((byte)(BinaryConvert(b0) << 4) + (b1 - 48));
+            byte b = (byte) ((byte)(BinaryConvert(b0) << 4) + BinaryConvert(b1));
             return b;
         }
         private byte BinaryConversionDecimal(byte b0, byte b1, byte b2)

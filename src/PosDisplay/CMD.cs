@@ -1,4 +1,4 @@
-namespace PosDisplay
+namespace IXVEVO
 {
     /// <summary>
     /// All members are public static arrays, so a caller that writes into one changes it for every

@@ -1,6 +1,6 @@
 using System;
 
-namespace PosDisplay
+namespace IXVEVO
 {
     /// <summary>
     /// Forwards status updates to a dispatch object by late-bound reflection, so the target type

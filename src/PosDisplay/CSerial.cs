@@ -3,7 +3,7 @@ using System.IO.Ports;
 using System.Net.Sockets;
 using System.Windows.Forms;
 
-namespace PosDisplay
+namespace IXVEVO
 {
     /// <summary>
     /// One link to a display, over a serial port or, when bEthernet is set, a TCP socket; members

@@ -1,4 +1,4 @@
-namespace PosDisplay
+namespace IXVEVO
 {
     /// <summary>
     /// Each constant is a distinct firmware generation id, so the code can pick the matching

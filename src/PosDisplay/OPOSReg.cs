@@ -6,7 +6,7 @@ using RegValueKind = Microsoft.Win32.RegistryValueKind;
 
 using System.Management;
 
-namespace PosDisplay
+namespace IXVEVO
 {
     /// <summary>
     /// Static helpers over the OPOS LineDisplay registry area, the USB and serial device map, and
@@ -320,7 +320,7 @@ namespace PosDisplay
                                     {
                                         if (FullPort == Port[ii])
                                             StrIDPort += Port[ii] + ":" + Vid_Pid.Substring(4, 4).ToLower() + "_" +
-                                                Vid_Pid.Substring(Vid_Pid.IndexOf("PID") + 4, 4).ToLower() + ",";
+                                                Vid_Pid.Substring(Vid_Pid.IndexOf("PID", StringComparison.OrdinalIgnoreCase) + 4, 4).ToLower() + ",";
                                     }
                                     rkTmp.Close();
                                 }

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Linq;
 
-namespace PosDisplay { internal partial class BIDI
+namespace IXVEVO { internal partial class BIDI
 		    	  {
 		   		   /// <summary>
 		   		   /// Reverses the UTF-16 code units of str in place on a copy, so the caller's
