@@ -2104,12 +2104,19 @@ namespace IXVEVO
                 // device-reported packet size, then the original baud is restored.
                 O = new Bitmap(O, 480, 120);
                 BitmapData SD = O.LockBits(new Rectangle(0, 0, O.Width, O.Height),
-                    ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                    ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 byte[] dReD = new byte[O.Height * O.Width * 2];
                 byte[] send_2 = new byte[960];
                 byte[] bRead = new byte[1];
-                //copy values from bitmap to byte[]
-                Marshal.Copy(SD.Scan0, dReD, 0, dReD.Length);
+                //copy values from bitmap to byte[], packed to RGB565 here since Mono's GDI+ cannot lock 16-bit formats
+                int[] argb = new int[O.Height * O.Width];
+                Marshal.Copy(SD.Scan0, argb, 0, argb.Length);
+                for (int p = 0; p < argb.Length; p++)
+                {
+                    int c565 = (argb[p] >> 8 & 0xF800) | (argb[p] >> 5 & 0x07E0) | (argb[p] >> 3 & 0x1F);
+                    dReD[2 * p] = (byte)c565;
+                    dReD[2 * p + 1] = (byte)(c565 >> 8);
+                }
                 serial.SendData(CMD.GetBaudRatelist, false);
                 byte[] ImmBaud_TD650 = serial.TransferComplete(0, 999);
                 int BaudRate_1 = ImmBaud_TD650[0];int packetsize = 1;int j1 = 0;
