@@ -362,16 +362,10 @@ namespace Stubs
                     if (!Need(3)) return 0;
                     CursorOn = At(2) != 0;
                     return 3;
-                case 0x28:
-                    if (At(2) == 0x46)   // RGB565 image: 1F 28 46, 6 bytes, width, height (LE), pixels
-                    {
-                        if (!Need(13)) return 0;
-                        int size = (At(9) | At(10) << 8) * (At(11) | At(12) << 8) * 2;
-                        return Need(13 + size) ? Keep(ref Rgb565, 13, size) : 0;
-                    }
-                    if (!Need(7)) return 0;
-                    if (At(6) == 0x41) Reply(Firmware.ToString()); else Reply(Maker);
-                    return 7;
+                case 0x28:   // RGB565 image: 1F 28 46, 6 bytes, width and height (LE), pixels
+                    if (!Need(13)) return 0;
+                    int size = (At(9) | At(10) << 8) * (At(11) | At(12) << 8) * 2;
+                    return Need(13 + size) ? Keep(ref Rgb565, 13, size) : 0;
             }
             return 2;
         }

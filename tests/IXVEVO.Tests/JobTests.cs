@@ -241,10 +241,12 @@ namespace IXVEVO.Tests
             }
         }
 
-        [Fact]
-        public void RetrieveStatistics_ReportsPoweredHours()
+        [Theory]
+        [InlineData("TD620")]
+        [InlineData("LCM960")]
+        public void RetrieveStatistics_ReportsPoweredHours(string model)
         {
-            DisplayStandIn display = new DisplayStandIn("TD620");
+            DisplayStandIn display = new DisplayStandIn(model);
             display.Hours = 12345;
             using (Session s = new Session(display))
             {

@@ -33,22 +33,19 @@ namespace IXVEVO.Tests
             }
         }
 
-        [Fact]
-        public void ClaimDevice_RefusesAnotherIdentity()
+        [Theory]
+        [InlineData("LD960", "OTHER", 10202)]
+        [InlineData("LD960", "", 10203)]
+        [InlineData("LCM960", "OTHER", 10204)]
+        [InlineData("LCM960", "", 10205)]
+        public void ClaimDevice_RefusesAnotherOrNoIdentity(string model, string answer, int extended)
         {
-            DisplayStandIn ld960 = new DisplayStandIn("LD960");
-            ld960.Identity = "OTHER";
-            using (Session s = new Session(ld960, claim: false))
+            DisplayStandIn display = new DisplayStandIn(model);
+            display.Identity = display.Maker = answer;
+            using (Session s = new Session(display, claim: false))
             {
                 Assert.Equal(111, s.SO.ClaimDevice(1000));
-                Assert.Equal(10202, s.SO.GetPropertyNumber(Session.ResultCodeExtended));
-            }
-            DisplayStandIn lcm960 = new DisplayStandIn("LCM960");
-            lcm960.Maker = "OTHER";
-            using (Session s = new Session(lcm960, claim: false))
-            {
-                Assert.Equal(111, s.SO.ClaimDevice(1000));
-                Assert.Equal(10204, s.SO.GetPropertyNumber(Session.ResultCodeExtended));
+                Assert.Equal(extended, s.SO.GetPropertyNumber(Session.ResultCodeExtended));
             }
         }
 
