@@ -53,7 +53,8 @@ namespace Stubs
         string[,] cells;
         bool[,] reversed;
         int row, col;
-        bool reverse, loader, armed, changed, stop;
+        bool reverse, loader, armed, changed;
+        volatile bool stop;
         Decoder decoder;
         char[] table;
         readonly List<byte> pending = new List<byte>();
