@@ -3,8 +3,8 @@
 // directory, or, for the RS232 adapter's host:port form, on a loopback TCP port. It registers
 // itself in Mono's registry as Windows and the display's setup would, answers the service
 // object's queries from its own state, keeps a screen, acknowledges the firmware loaders and
-// keeps the images and bitmaps it receives. It holds no key for the RS232 adapter's
-// authentication and never answers it.
+// keeps the images, bitmaps and USB descriptors it receives. It holds no key for the RS232
+// adapter's authentication and never answers it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -29,6 +29,10 @@ namespace Stubs
         public int Firmware;
         public string Maker = "WLABAU", Identity = "DORDEMEX960";
         public int Hours = 1234;
+        /// <summary>The VID that GetVID reports; an image that lost its USB descriptors leaves another one.</summary>
+        public string Vid;
+        /// <summary>The USB descriptors written with 1D 48, by number (0 VID, 1 PID, 2 name, 3 description, 5 serial).</summary>
+        public readonly Dictionary<int, string> Descriptors = new Dictionary<int, string>();
         /// <summary>Command byte and name of each code page; a name holds its code page number.</summary>
         public readonly SortedDictionary<int, string> CodePages = new SortedDictionary<int, string>
         {
@@ -54,6 +58,11 @@ namespace Stubs
         bool[,] reversed;
         int row, col;
         bool reverse, loader, armed, changed;
+        // The LD960's older loaders: 1 takes an image from 0xFFFF down, 2 the newer boot loader.
+        // address is where the next byte of either goes, -1 before the stream starts.
+        int oldLoader, address = -1;
+        const int BootBlock = 0x1000;
+        string page;
         volatile bool stop;
         Decoder decoder;
         char[] table;
@@ -75,6 +84,7 @@ namespace Stubs
             Firmware = model == "LD220" ? 151000 : model == "LD960" ? 240000 : model == "LCM960" ? 16510 : 100000;
             // An adapter is reached through a USB-serial converter of its own.
             VidPid = adapter ? "067b_2303" : model == "LD220" ? "03f0_3524" : model == "LD960" ? "03f0_0b39" : model == "LCM960" ? "03f0_3239" : "1a86_7523";
+            Vid = VidPid.Substring(0, 4).ToUpper();
             if (model == "LD960") CodePages[52] = "VISCII";
             if (model == "TD650") ScreenModes = new[] { "2x20", "4x30", "3x30", "3x32", "4x32" };
             for (int i = 0; i < Image.Length; i++) Image[i] = 0xFF;
@@ -244,7 +254,7 @@ namespace Stubs
                 for (int i = 0; i < n; i++) Received.Add(buf[i]);
                 for (int i = 0; i < n; i++) pending.Add(buf[i]);
                 int used;
-                while (pending.Count > 0 && (used = loader ? LoaderStep() : Step()) > 0)
+                while (pending.Count > 0 && (used = oldLoader > 0 ? OldLoaderStep() : loader ? LoaderStep() : Step()) > 0)
                     pending.RemoveRange(0, used);
                 lastData = DateTime.Now;
             }
@@ -291,8 +301,25 @@ namespace Stubs
                 case 0x1D: return Gs();
                 case 0x1C: return Fs();
             }
+            int used = Vietnamese(b);
+            if (used >= 0) return used;
             if (b >= 0x20 || table != null && table[b] > 0x7F) Text((byte)b);
             return 1;
+        }
+
+        /// <summary>
+        /// The two-byte cells of the Vietnamese pages: on 1258, 1E xx is U+1Exx, 01 xx is Ĩ ĩ Ũ ũ
+        /// (U+01xx) and EE xx a Latin-1 letter that 1258 lacks (U+00xx); on VISCII, EE xx is that
+        /// VISCII byte. Returns 2 for a cell, 0 while its second byte has not come, -1 for no cell.
+        /// </summary>
+        int Vietnamese(int b)
+        {
+            int x = At(1);
+            if (!(page == "1258" && (b == 0x1E || b == 0x01) || (page == "1258" || page == "VISCII") && b == 0xEE)) return -1;
+            if (x < 0) return 0;
+            if (b == 0x01 && "ĨĩŨũ".IndexOf((char)(0x100 | x)) < 0 || b == 0xEE && "ÃÌÒÕÝãìòõý".IndexOf((char)x) < 0) return -1;
+            Put(table != null ? table[x] : (char)((b == 0xEE ? 0 : b) << 8 | x));
+            return 2;
         }
 
         bool Need(int n)
@@ -321,6 +348,10 @@ namespace Stubs
                 case 0xEC:
                     Reply(0x1B, 0xEC, 0, 0, (byte)ActiveCommand, 0, 0, 0, 0, 0, 0, 0, 0);
                     return 2;
+                case 0xEF:   // the LD960's older loader, to take the newer boot loader
+                    if (!Need(12)) return 0;
+                    oldLoader = 2;
+                    return 12;
                 case 0xEA:   // LD960 loader
                     if (!Need(12)) return 0;
                     loader = true;
@@ -341,6 +372,11 @@ namespace Stubs
                 case -1: return 0;
                 case 0x37: return Need(1282) ? Keep(ref Frame, 2, 1280) : 0;   // bitmap frame
                 case 0x43: return Need(3) ? 3 : 0;
+                case 0x3E:   // the LD960's older loader: it answers, then sends BB at 115200 by itself
+                    if (!Need(3)) return 0;
+                    oldLoader = 1;
+                    ThreadPool.QueueUserWorkItem(delegate { Thread.Sleep(300); Reply(0xBB); });
+                    return Ack(3, 0xAA);
             }
             return 2;
         }
@@ -374,10 +410,19 @@ namespace Stubs
         int Gs()
         {
             if (At(1) < 0 || At(1) == 0x49 && At(2) < 0) return 0;
+            if (At(1) == 0x48)   // a USB descriptor: LABAU labau, its number, ASCII text, 00
+            {
+                int end = Need(14) ? pending.IndexOf(0, 14) : -1;
+                if (end < 0) return 0;
+                string text = Encoding.ASCII.GetString(pending.GetRange(14, end - 14).ToArray());
+                Descriptors[At(13)] = text;
+                if (At(13) == 0) Vid = text;
+                return Ack(end + 1, 0xAA);
+            }
             if (At(1) != 0x49) return 2;
             switch (At(2))
             {
-                case 0x01: Reply(VidPid.Substring(0, 4).ToUpper()); return 3;
+                case 0x01: Reply(Vid); return 3;
                 case 0x04:
                 case 0x41: Reply(Firmware.ToString()); return 3;
                 case 0x42: Reply(Maker); return 3;
@@ -506,6 +551,48 @@ namespace Stubs
             return Ack(262, 0xAA);
         }
 
+        /// <summary>
+        /// The LD960's older loaders, after 1B EA or 1B EF and LABAULABAU: 00 09 06 is answered AA AA,
+        /// 01 0A 07 AA, and then the stream starts. An image comes byte by byte from 0xFFFF down,
+        /// each four answered AA, and its last 8 bytes, 0x1C03 down to 0x1BFC, are not answered. The
+        /// boot loader comes in words, each answered AA, and 05 55 AA then starts it.
+        /// </summary>
+        int OldLoaderStep()
+        {
+            if (address >= 0 && oldLoader == 1)
+            {
+                Image[address] = (byte)At(0);
+                if (address >= 0x1C04 && address % 4 == 0) Reply(0xAA);
+                if (address-- == 0x1BFC)
+                {
+                    oldLoader = 0;
+                    address = -1;
+                }
+                return 1;
+            }
+            if (address >= 0)
+            {
+                if (!Need(4)) return 0;
+                address += 4;
+                if (address == BootBlock) address = -1;
+                return Ack(4, 0xAA);
+            }
+            if (At(0) == 0x1B) return Need(12) ? 12 : 0;
+            if (!Need(3)) return 0;
+            switch (At(0))
+            {
+                case 0x00: return Ack(3, 0xAA, 0xAA);
+                case 0x01:
+                    address = oldLoader == 1 ? 0xFFFF : 0;
+                    return Ack(3, 0xAA);
+                case 0x05:
+                    oldLoader = 0;
+                    loader = true;
+                    return Ack(3, 0xAA);
+            }
+            return 1;
+        }
+
         int Ack(int used, params byte[] reply)
         {
             Reply(reply);
@@ -528,6 +615,7 @@ namespace Stubs
         {
             string name;
             if (!CodePages.TryGetValue(command, out name)) return;
+            page = name;
             table = name == "VISCII" ? Viscii() : null;
             if (table == null) decoder = Encoding.GetEncoding(name == "Katakana" ? 932 : int.Parse(name)).GetDecoder();
         }

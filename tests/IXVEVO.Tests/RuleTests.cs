@@ -158,14 +158,18 @@ namespace IXVEVO.Tests
         }
 
         [Fact]
-        public void CharacterSets_VietnameseOnLd960AndUnicodeOnKeyFirmware()
+        public void CharacterSets_VietnameseOnLd220AndLd960AndUnicodeOnKeyFirmware()
         {
-            using (Session s = new Session("LD960"))
-            {
-                s.Select(1258);
-                s.SO.DisplayText("Việt Nam", 0);
-                Assert.Equal("Việt Nam", s.Display.Row(0).TrimEnd());
-            }
+            // ở ẵ go as 1E xx, ĩ as 01 xx on the LD220's 1258 page, ò as EE xx on both pages.
+            foreach (string model in new[] { "LD220", "LD960" })
+                using (Session s = new Session(model))
+                {
+                    s.Select(1258);
+                    s.SO.DisplayText("Việt Nam", 0);
+                    s.SO.DisplayTextAt(1, 0, "Phở bò Nẵng tĩnh", 0);
+                    Assert.Equal("Việt Nam", s.Display.Row(0).TrimEnd());
+                    Assert.Equal("Phở bò Nẵng tĩnh", s.Display.Row(1).TrimEnd());
+                }
             using (Session s = new Session("LCM960"))
             {
                 s.SO.DisplayText("Привет, ©", 0);
@@ -241,6 +245,27 @@ namespace IXVEVO.Tests
             {
                 Assert.Equal(0, s.SO.UpdateFirmware(file));
                 Assert.Equal(image.Skip(0x4000), s.Display.Image.Skip(0x4000));
+            }
+            // Firmware 240000 is not key firmware: an image of version 100 or below goes through
+            // the jump to the newer boot loader and the VID check, a newer one through the old loader.
+            System.Text.Encoding.ASCII.GetBytes("0000000100").CopyTo(image, 0xE5EC);
+            File.WriteAllBytes(file, image);
+            ld960 = new DisplayStandIn("LD960");
+            ld960.Vid = "0000";
+            using (Session s = new Session(ld960))
+            {
+                Assert.Equal(0, s.SO.UpdateFirmware(file));
+                Assert.Equal(image.Skip(0x1000).Take(0xF000), ld960.Image.Skip(0x1000).Take(0xF000));
+                Assert.Equal("03F0", ld960.Vid);
+                Assert.Equal(5, ld960.Descriptors.Count);
+                Assert.Equal("LD960", ld960.Descriptors[2]);
+            }
+            System.Text.Encoding.ASCII.GetBytes("0000000288").CopyTo(image, 0xE5EC);
+            File.WriteAllBytes(file, image);
+            using (Session s = new Session("LD960"))
+            {
+                Assert.Equal(0, s.SO.UpdateFirmware(file));
+                Assert.Equal(image.Skip(0x1BFC).Take(0xE404), s.Display.Image.Skip(0x1BFC).Take(0xE404));
             }
         }
     }
