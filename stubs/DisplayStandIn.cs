@@ -33,6 +33,8 @@ namespace Stubs
         public string Vid;
         /// <summary>The USB descriptors written with 1D 48, by number (0 VID, 1 PID, 2 name, 3 description, 5 serial).</summary>
         public readonly Dictionary<int, string> Descriptors = new Dictionary<int, string>();
+        /// <summary>Set, the LD960's older loader answers the boot loader jump's handshake with 55, not AA.</summary>
+        public bool RefusesBootLoader;
         /// <summary>Command byte and name of each code page; a name holds its code page number.</summary>
         public readonly SortedDictionary<int, string> CodePages = new SortedDictionary<int, string>
         {
@@ -581,7 +583,7 @@ namespace Stubs
             if (!Need(3)) return 0;
             switch (At(0))
             {
-                case 0x00: return Ack(3, 0xAA, 0xAA);
+                case 0x00: return RefusesBootLoader && oldLoader == 2 ? Ack(3, 0x55) : Ack(3, 0xAA, 0xAA);
                 case 0x01:
                     address = oldLoader == 1 ? 0xFFFF : 0;
                     return Ack(3, 0xAA);

@@ -371,6 +371,7 @@ namespace IXVEVO
                 function = "ClaimDevice";
                 
                 if (Claimed) return ResultCodeExtended = ResultCode = 0;
+                ResultCodeExtended = 0;
                 if (!serial.Open(sPort, nBaud))
                 {
                     ResultCodeExtended = 10201;   //定義的Port被占用
@@ -446,8 +447,8 @@ namespace IXVEVO
                         else ResultCodeExtended = 10205;
                     }
                 }
-                // ResultCodeExtended is still 0 here only when every identity check passed.
-                // OpenService clears it on success.
+                // ResultCodeExtended, cleared above, is still 0 here only when every identity
+                // check passed.
                 if (ResultCodeExtended != 0)
                 {
                     Claimed = false;
@@ -644,6 +645,7 @@ namespace IXVEVO
                         else if (bR != 11)
                         {
                             ResultCodeExtended = 10206; //無法盡取CodePageList資訊
+                            serial.Close();
                             return ResultCode = (int)Constant.OposResults.OPOS_E_FAILURE;
                         }
                     }
@@ -851,6 +853,7 @@ namespace IXVEVO
             }
             catch
             {
+                serial.Close();
                 return ResultCode = (int)Constant.OposResults.OPOS_E_FAILURE;
             }
             return ResultCodeExtended = ResultCode = 0;
@@ -898,6 +901,7 @@ namespace IXVEVO
             {
                 bThread = false;
                 serial.Close();
+                Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
                 if (LoopTimer != null) LoopTimer.Enabled = false;
                 if (Claimed && ThreadStatusEvent != null && ThreadStatusEvent.IsAlive) ThreadStatusEvent.Abort();
                 ThreadStatusEvent = null;
@@ -1461,9 +1465,12 @@ namespace IXVEVO
             // windows are redrawn through RefreshWindow.
             if (CurrentWindow == 0 || (CSwin[CurrentWindow].Rows == DeviceRows && CSwin[CurrentWindow].Columns == DeviceColumns))
             {
-                lock (myLock) { RefreshWindow_(CurrentWindow); }
-                Buffer.BlockCopy(Temp_Display_Data, 0, Last_Display_Data, 0, Last_Display_Data.Length);
-                serial.SendData(PosDisplayTools.ToByteArray("0C"), false);
+                lock (myLock)
+                {
+                    RefreshWindow_(CurrentWindow);
+                    Buffer.BlockCopy(Temp_Display_Data, 0, Last_Display_Data, 0, Last_Display_Data.Length);
+                    serial.SendData(PosDisplayTools.ToByteArray("0C"), false);
+                }
             }
             else RefreshWindow(CurrentWindow);
             return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
@@ -1907,10 +1914,10 @@ namespace IXVEVO
             if (!DeviceEnabled) return ResultCode = (int)Constant.OposResults.OPOS_E_DISABLED;
 
             // The viewport must fit on window 0 and inside the window. The window may be larger in
-            // only one direction, which is the marquee axis. All 20 slots in use also fails.
+            // only one direction, which is the marquee axis. No free slot from 1 to 19 also fails.
             if ((ViewportRow + ViewportHeight > CSwin[0].Rows || ViewportColumn + ViewportWidth > CSwin[0].Columns
                 || ViewportHeight > WindowHeight || ViewportWidth > WindowWidth)
-                || ((WindowHeight > ViewportHeight) && (WindowWidth > ViewportWidth)) || nWindow == CSwin.Length)
+                || ((WindowHeight > ViewportHeight) && (WindowWidth > ViewportWidth)) || Array.IndexOf(CSwin_arr, -1) < 0)
             {
                 return  ResultCode = (int)Constant.OposResults.OPOS_E_ILLEGAL;
             }
@@ -1964,8 +1971,7 @@ namespace IXVEVO
             if (!DeviceEnabled) return ResultCode = (int)Constant.OposResults.OPOS_E_DISABLED;
             if (Window > nWindow) return ResultCode = (int)Constant.OposResults.OPOS_E_ILLEGAL;
             // Draws CurrentWindow, not the Window argument. Window only bounds the check.
-            lock (myLock) { RefreshWindow_(CurrentWindow); }
-            RefreshDisplay(Temp_Display_Data);
+            lock (myLock) { RefreshWindow_(CurrentWindow); RefreshDisplay(Temp_Display_Data); }
             return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
         }
         #endregion
@@ -2076,10 +2082,11 @@ namespace IXVEVO
             }
             else
                 bV = UpdateLD220(D);
-            // Success is returned whatever the update result.
+            // A failed update is reported as FAILURE.
             D = null; GC.Collect();
             Application.DoEvents();
-            return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
+            ResultCodeExtended = 0;
+            return ResultCode = (int)(bV ? Constant.OposResults.OPOS_SUCCESS : Constant.OposResults.OPOS_E_FAILURE);
         }
         #endregion
         #region public int DisplayBitmap(string FileName, int Width, int AlignmentX, int AlignmentY) 
@@ -2102,7 +2109,7 @@ namespace IXVEVO
             {
                 // TD650 takes a fixed 480x120 RGB565 image. The transfer goes at 115200 with a
                 // device-reported packet size, then the original baud is restored.
-                O = new Bitmap(O, 480, 120);
+                Bitmap F = O; O = new Bitmap(F, 480, 120); F.Dispose();
                 BitmapData SD = O.LockBits(new Rectangle(0, 0, O.Width, O.Height),
                     ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 byte[] dReD = new byte[O.Height * O.Width * 2];
@@ -2117,6 +2124,7 @@ namespace IXVEVO
                     dReD[2 * p] = (byte)c565;
                     dReD[2 * p + 1] = (byte)(c565 >> 8);
                 }
+                O.UnlockBits(SD);
                 serial.SendData(CMD.GetBaudRatelist, false);
                 byte[] ImmBaud_TD650 = serial.TransferComplete(0, 999);
                 int BaudRate_1 = ImmBaud_TD650[0];int packetsize = 1;int j1 = 0;
@@ -2143,19 +2151,19 @@ namespace IXVEVO
                 CMD.ImmBaud_TD650[3] = (byte)BaudRate_1;
                 serial.SendData(CMD.ImmBaud_TD650, false);
                 serial.Close();
-                serial.Open(sPort, 9600);
+                serial.Open(sPort, nBaud);
                 serial.ReadData(ref bRead, 1, 500);
             }
             else 
             {
                 // Scaled to fit MaximumX x MaximumY while keeping the aspect ratio. The larger of
                 // the two ratios is the limiting one.
-                int sh = O.Height / MaximumY; int sw = O.Width / MaximumX;
+                double sh = (double)O.Height / MaximumY; double sw = (double)O.Width / MaximumX;
                 int N3, N2;
-                if (sh > sw) { N3 = MaximumY; N2 = O.Width / sh; }
-                else { N3 = O.Height / sw; N2 = MaximumX; }
+                if (sh > sw) { N3 = MaximumY; N2 = (int)(O.Width / sh); }
+                else { N3 = (int)(O.Height / sw); N2 = MaximumX; }
                 //bitmap select to send data
-                O = new Bitmap(O, N2, N3);
+                Bitmap F = O; O = new Bitmap(F, N2, N3); F.Dispose();
                 byte[] dReD = new byte[O.Height * O.Width * 3];
                 //rotate 90
                 O.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -2208,6 +2216,7 @@ namespace IXVEVO
                 serial.SendData(PosDisplayTools.ToByteArray(mmcmd), false);
                 serial.SendData(PosDisplayTools.ToByteArray("0D"), false);
             }
+            O.Dispose();
             return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
         }
         #endregion
@@ -2529,7 +2538,7 @@ namespace IXVEVO
                     }
                     // ReWinShow forces a full redraw after the device comes back.
                     PortOld = PowerState; ReWinShow = true;
-                    FireStatusEvent.FireStatusUpdateEvent(PowerState);
+                    if (FireStatusEvent != null) FireStatusEvent.FireStatusUpdateEvent(PowerState);
                 }
                 System.Threading.Thread.Sleep(200); Application.DoEvents();
             }
@@ -3149,7 +3158,7 @@ namespace IXVEVO
                     }
                     if (bd) break;
                 }
-                if (i > 100) return false;
+                if (i == 100) return false;
                 return serial.Check_return(cp5, 0xAA, 1);
             }
             catch
@@ -3180,7 +3189,8 @@ namespace IXVEVO
                     Thread.Sleep(1000);
                     b = serial.Check_return(cp4, 0xAA, 1);
                 }
-                b = serial.Check_return(cp3, 0xAA, 1);
+                b = b && serial.Check_return(cp3, 0xAA, 1);
+                if (!b) return false;
                 byte[] Send_Data_2 = new byte[262];
                 Send_Data_2[0] = 1; Send_Data_2[1] = 85; Send_Data_2[2] = 170;
                 for (int j = 0; j < 240; j++)
@@ -3310,6 +3320,7 @@ namespace IXVEVO
                     }
                 }
                 b = b && serial.Check_return(cp4, 0xAA, 5);
+                if (!b) return false;
                 byte[] Send_Data_2 = new byte[262];
                 Send_Data_2[0] = 0x01; Send_Data_2[1] = 0x55; Send_Data_2[2] = 0xaa;
                 for (int j = 0; j < 1984; j++)

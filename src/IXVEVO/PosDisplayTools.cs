@@ -965,7 +965,11 @@ namespace IXVEVO
                     flag = serial.Check_return(sCMD, 170, 1);
                 }
                 Doing = -1;
-                flag = serial.Check_return(RD, 170, 1);
+                flag = flag && serial.Check_return(RD, 170, 1);
+                if (!flag)
+                {
+                    return false;
+                }
 
                 byte[] dlcd = new byte[262];
                 dlcd[0] = 1;
@@ -1039,6 +1043,10 @@ namespace IXVEVO
                 }
                 Doing = -1;
                 flag = flag && serial.Check_return(RD, 170, 5);
+                if (!flag)
+                {
+                    return false;
+                }
                 var dlcd = new byte[262];
                 dlcd[0] = 1;
                 dlcd[1] = 0x55;

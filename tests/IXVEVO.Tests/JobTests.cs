@@ -191,22 +191,24 @@ namespace IXVEVO.Tests
             }
         }
 
-        [Fact]
-        public void DisplayBitmap_SendsTheDotFrame()
+        [Theory]
+        [InlineData(320, 32)]
+        [InlineData(160, 16)]   // smaller than the display: scaled up to fit
+        public void DisplayBitmap_SendsTheDotFrame(int width, int height)
         {
             string file = Path.GetTempFileName() + ".bmp";
-            using (Bitmap b = new Bitmap(320, 32))
+            using (Bitmap b = new Bitmap(width, height))
             {
                 using (Graphics g = Graphics.FromImage(b))
                 {
                     g.Clear(Color.White);
-                    g.FillRectangle(Brushes.Black, 0, 0, 160, 32);
+                    g.FillRectangle(Brushes.Black, 0, 0, width / 2, height);
                 }
                 b.Save(file);
             }
             using (Session s = new Session("LD960"))
             {
-                Assert.Equal(0, s.SO.DisplayBitmap(file, 320, 0, 0));
+                Assert.Equal(0, s.SO.DisplayBitmap(file, width, 0, 0));
                 s.Display.Row(0);
                 Assert.Equal(1280, s.Display.Frame.Length);
                 Assert.True(s.Display.Frame.Take(600).All(x => x == 0xFF));
@@ -215,7 +217,7 @@ namespace IXVEVO.Tests
         }
 
         [Fact]
-        public void UpdateFirmware_LoadsTheLd220Image()
+        public void UpdateFirmware_LoadsTheLd220ImageAndReportsAFailedLoad()
         {
             string file = Path.GetTempFileName();
             byte[] image = new byte[64512];
@@ -225,6 +227,8 @@ namespace IXVEVO.Tests
             {
                 Assert.Equal(0, s.SO.UpdateFirmware(file));
                 Assert.Equal(image, s.Display.Image.Take(image.Length).ToArray());
+                File.WriteAllBytes(file, new byte[1000]);   // too short for the loader's blocks
+                Assert.Equal(111, s.SO.UpdateFirmware(file));
             }
         }
 
@@ -270,6 +274,19 @@ namespace IXVEVO.Tests
                 s.Display.Plug();
                 Assert.True(Session.Eventually(() => s.Events.Status.Contains(2001)));
                 Assert.Equal(2001, s.SO.GetPropertyNumber(Session.PowerState));
+            }
+            // A host that hands no dispatch object still gets PowerState.
+            using (DisplayStandIn display = new DisplayStandIn())
+            {
+                POSLDisplay so = new POSLDisplay();
+                object none = null;
+                Assert.Equal(0, so.OpenService("LineDisplay", display.LogicalName, ref none));
+                Assert.Equal(0, so.ClaimDevice(1000));
+                display.Unplug();
+                Assert.True(Session.Eventually(() => so.GetPropertyNumber(Session.PowerState) == 2003));
+                display.Plug();
+                Assert.True(Session.Eventually(() => so.GetPropertyNumber(Session.PowerState) == 2001));
+                so.ReleaseDevice();
             }
         }
 

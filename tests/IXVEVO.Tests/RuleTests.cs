@@ -38,7 +38,7 @@ namespace IXVEVO.Tests
         [InlineData("LD960", "", 10203)]
         [InlineData("LCM960", "OTHER", 10204)]
         [InlineData("LCM960", "", 10205)]
-        public void ClaimDevice_RefusesAnotherOrNoIdentity(string model, string answer, int extended)
+        public void ClaimDevice_RefusesAnotherOrNoIdentityUntilTheDeviceAnswers(string model, string answer, int extended)
         {
             DisplayStandIn display = new DisplayStandIn(model);
             display.Identity = display.Maker = answer;
@@ -46,6 +46,9 @@ namespace IXVEVO.Tests
             {
                 Assert.Equal(111, s.SO.ClaimDevice(1000));
                 Assert.Equal(extended, s.SO.GetPropertyNumber(Session.ResultCodeExtended));
+                display.Identity = "DORDEMEX960";
+                display.Maker = "WLABAU";
+                Assert.Equal(0, s.SO.ClaimDevice(1000));
             }
         }
 
@@ -227,7 +230,7 @@ namespace IXVEVO.Tests
         }
 
         [Fact]
-        public void UpdateFirmware_LoadsLd960AndLcm960ImagesAndRefusesAMissingFile()
+        public void UpdateFirmware_LoadsLd960AndLcm960ImagesAndReportsAMissingFileOrARefusedBootLoader()
         {
             string file = Path.GetTempFileName();
             byte[] image = new byte[0x80000];
@@ -248,8 +251,13 @@ namespace IXVEVO.Tests
             }
             // Firmware 240000 is not key firmware: an image of version 100 or below goes through
             // the jump to the newer boot loader and the VID check, a newer one through the old loader.
+            // A device that refuses every handshake of the jump fails the update.
             System.Text.Encoding.ASCII.GetBytes("0000000100").CopyTo(image, 0xE5EC);
             File.WriteAllBytes(file, image);
+            ld960 = new DisplayStandIn("LD960");
+            ld960.RefusesBootLoader = true;
+            using (Session s = new Session(ld960))
+                Assert.Equal(111, s.SO.UpdateFirmware(file));
             ld960 = new DisplayStandIn("LD960");
             ld960.Vid = "0000";
             using (Session s = new Session(ld960))
