@@ -117,8 +117,8 @@ namespace IXVEVO
             PortNumber = nPort;
             PosDisplayTools.Sleep_ms(20);
             // Port number 0 with a non-zero baud reopens the last remembered port name, which may
-            // be a network address; a null iPort also passes this check.
-            if (iPort != "" && nPort == 0 && nBaud != 0)
+            // be a network address.
+            if (!string.IsNullOrEmpty(iPort) && nPort == 0 && nBaud != 0)
                 return(Open(iPort, nBaud));
             else
                 return(Open("COM" + nPort, nBaud));
@@ -126,11 +126,12 @@ namespace IXVEVO
 
         public bool Open(string sPort, int nBaud)
         {
+            Close();
             if (sPort.Contains("65536") || sPort.Contains(".") && sPort.Contains(":"))
             {
                 bEthernet = true;
                 String[] sPortArr = sPort.Split(':');
-                iPort = sPortArr[0];
+                iPort = sPort;
                 if (sPort.Contains("65536"))
                     return(OpenEthernet("192.168.1.190", "9100"));
                 else
@@ -197,13 +198,12 @@ namespace IXVEVO
                 {
                     lock (Lock_Serial)
                     {
-                        // The TCP path always sends the whole buffer and ignores Offset and
-                        // BuffSize; write errors are swallowed.
-                        stream.Write(Buff, 0, Buff.Length);
+                        stream.Write(Buff, Offset, BuffSize);
                     }
                 }
                 catch
                 {
+                    return(false);
                 }
                 // A fixed pause paces the display, since nothing is known about delivery: 2 ms per
                 // byte above 12 bytes, else 25 ms; for example 100 bytes give 200 ms.
@@ -239,6 +239,7 @@ namespace IXVEVO
                 }
                 catch
                 {
+                    return(false);
                 }
                 int Sleeptime = Buff.Length > 12 ? Buff.Length * 2 : 25;
 
@@ -257,6 +258,7 @@ namespace IXVEVO
 
         public bool SendData(string DataStr)
         {
+            if (bEthernet) return(SendData(System.Text.Encoding.ASCII.GetBytes(DataStr), false));
             try
             {
                 if (bRecord)
@@ -289,6 +291,7 @@ namespace IXVEVO
                     }
                     catch
                     {
+                        return(false);
                     }
                     int Sleeptime = Buff.Length > 12 ? Buff.Length * 2 : 25;
                     System.Threading.Thread.Sleep(Sleeptime);
@@ -345,8 +348,8 @@ namespace IXVEVO
             if (bEthernet)
             {
                 int ii = 0;
-                // Over TCP it waits up to TimeOut for the first byte, then fills missing bytes
-                // with 0 and always reports Buffsize as read.
+                // Over TCP it waits up to TimeOut for the first byte, then up to TimeOut once
+                // more for a missing byte, and reports how many bytes were read.
                 CheckComPortBuffSize(Buffsize, TimeOut);
                 for (ii = 0; ii < Buffsize; ii++)
                 {
@@ -358,16 +361,14 @@ namespace IXVEVO
                         if (stream.DataAvailable)
                             buffer[ii] = (byte)stream.ReadByte();
                         else
-                            buffer[ii] = 0;
+                            break;
                     }
                 }
-                return(Buffsize);
+                return(ii);
             }
 
-            // The serial Read may return fewer bytes than asked; its count is ignored and Buffsize
-            // is returned anyway.
-            serialPort.Read(buffer, 0, Buffsize);
-            return(Buffsize);
+            // The serial Read may return fewer bytes than asked; its count is returned.
+            return(serialPort.Read(buffer, 0, Buffsize));
         }
         public int ReadData(ref byte[] buffer, int Buffsize, int TimeOut = 500)
         {
@@ -387,10 +388,10 @@ namespace IXVEVO
                             if (stream.DataAvailable)
                                 buffer[ii] = (byte)stream.ReadByte();
                             else
-                                buffer[ii] = 0;
+                                break;
                         }
                     }
-                    return(Buffsize);
+                    return(ii);
                 }
 
                 // Waits only when too few bytes are buffered; on timeout returns 0 and leaves
@@ -431,10 +432,10 @@ namespace IXVEVO
                             if (stream.DataAvailable)
                                 buff[ii] = (byte)stream.ReadByte();
                             else
-                                buff[ii] = 0;
+                                break;
                         }
                     }
-                    return(buff);
+                    return(ii == Buffsize ? buff : temp);
                 }
 
                 if (serialPort.BytesToRead < Buffsize)
@@ -619,8 +620,8 @@ namespace IXVEVO
             {
                 tcp = new TcpClient();
                 IAsyncResult result = (tcp.BeginConnect(IP, PosDisplayTools.ToInt(Port), null, null));
-                // Waits at most 3 s for the connection; the attempt is not cancelled on timeout,
-                // and the failure returns false while tcp stays set.
+                // Waits at most 3 s for the connection; on timeout or refusal the client is closed
+                // and false is returned.
                 bool success = result.AsyncWaitHandle.WaitOne(3000);
                 if (!success) throw new Exception("Failed to connect.");
 
@@ -631,6 +632,8 @@ namespace IXVEVO
             }
             catch
             {
+                if (tcp != null) tcp.Close();
+                tcp = null;
                 return(false);
             }
         }

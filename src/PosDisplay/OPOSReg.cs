@@ -209,7 +209,10 @@ namespace IXVEVO
                         // On a match returns the number after "COM", for example "COM12" gives 12;
                         // 0 means not found or an error.
                         if (PortName == Port)
+                        {
+                            rkTmp.Close();
                             return(PosDisplayTools.ToInt(PortName.Substring(3)));
+                        }
                     }
                     rkTmp.Close();
                 }
@@ -313,7 +316,11 @@ namespace IXVEVO
                                 {
                                     // Instances without a PortName are not serial devices and are
                                     // skipped.
-                                    if (rkTmp.GetValue("PortName") == null) continue;
+                                    if (rkTmp.GetValue("PortName") == null)
+                                    {
+                                        rkTmp.Close();
+                                        continue;
+                                    }
                                     FullPort = (string)rkTmp.GetValue("PortName");
 
                                     for (int ii = 0; ii < Port.Length; ii++)
@@ -506,7 +513,10 @@ namespace IXVEVO
                         {
                             String ID = obj.Properties["DeviceID"].Value.ToString().ToUpper();
                             if (ID.Contains("VID") && ID.Contains("PID"))
+                            {
+                                searcher.Dispose();
                                 return(ID.Substring(ID.IndexOf("VID"), ID.IndexOf("PID") - ID.IndexOf("VID") + 8));
+                            }
                         }
                     }
                     catch
@@ -541,7 +551,10 @@ namespace IXVEVO
                             // VID and PID are matched anywhere in the ID, independently, and the
                             // first matching device wins.
                             if (ID.Contains("VID") && ID.Contains("PID") && ID.Contains(sVID) && ID.Contains(sPID))
+                            {
+                                searcher.Dispose();
                                 return(Name.Substring(Name.IndexOf("COM"), Name.IndexOf(")") - Name.IndexOf("COM")));
+                            }
                         }
                     }
                     catch
@@ -585,7 +598,10 @@ namespace IXVEVO
                                 if (rkTmp != null)
                                 {
                                     if (Port == (string)rkTmp.GetValue("PortName"))
+                                    {
+                                        rkTmp.Close();
                                         return(strVid_Pid);
+                                    }
                                     rkTmp.Close();
                                 }
                             }
@@ -634,6 +650,7 @@ namespace IXVEVO
                                         rkTmp.Close();
                                         rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid + '\u005C' + strSerialNum);
                                         Name = (String)rkTmp.GetValue("FriendlyName");
+                                        rkTmp.Close();
                                         // The "(COMn)" suffix is cut so only the device name
                                         // stays, keeping any space before "(".
                                         if (Name.IndexOf('(') > 0) Name = Name.Substring(0, Name.IndexOf('('));
