@@ -96,13 +96,14 @@ namespace SerialTcpLink
 
         public bool OpenEndpoint(string target, int baudRate)
         {
+            Disconnect();
             // && binds tighter than ||. A target counts as network if it contains "net", or
             // contains both ':' and '.'; anything else is used as a serial port name.
             if (target.Contains("net") || target.Contains(":") && target.Contains("."))
             {
                 IsNetwork = true;
                 string[] parts = target.Split(':');
-                ConnectionTarget = parts[0];
+                ConnectionTarget = target;
 
                 // Any target containing "net" ignores its own host and port and uses the fixed
                 // bridge endpoint. baudRate is not used on network paths.
@@ -193,12 +194,12 @@ namespace SerialTcpLink
                 try
                 {
                     lock (syncRoot)
-                        networkStream.Write(data, 0, data.Length);
+                        networkStream.Write(data, offset, count);
                 }
-                catch { }
+                catch { return false; }
                 // Network writes pause afterwards: 2 ms per byte above 12 bytes, else 25 ms. For
-                // example, 100 bytes waits 200 ms and 10 bytes waits 25 ms. Send errors are
-                // swallowed and true is returned.
+                // example, 100 bytes waits 200 ms and 10 bytes waits 25 ms. A send error returns
+                // false.
                 var dly = data.Length > (12) ? data.Length * 2 : 25;
                 Thread.Sleep(dly);
                 return true;
@@ -226,7 +227,7 @@ namespace SerialTcpLink
                     lock (syncRoot)
                         networkStream.Write(data, 0, data.Length);
                 }
-                catch { }
+                catch { return false; }
                 var dly = data.Length > (12) ? data.Length * 2 : 25;
                 Thread.Sleep(dly);
                 return true;
@@ -248,7 +249,7 @@ namespace SerialTcpLink
                     {
                         networkStream.Write(data, 0, data.Length);
                     }
-                    catch { }
+                    catch { return false; }
                     var dly = data.Length > (12) ? data.Length * 2 : 25;
                     Thread.Sleep(dly);
                     return true;
@@ -311,9 +312,8 @@ namespace SerialTcpLink
 
                 var savest2 = 0;
                 WaitForBytes(count, timeout);
-                // The network path always fills all count positions and returns count. A position
-                // still without data after a second wait is set to 0, so a short reply looks the
-                // same as zero bytes.
+                // The network path waits a second time for a missing byte, then stops and returns
+                // how many bytes were read.
                 for (savest2 = 0; savest2 < count; savest2++)
                 {
                     if (networkStream.DataAvailable)
@@ -324,16 +324,15 @@ namespace SerialTcpLink
                         if (networkStream.DataAvailable)
                             buffer[savest2] = (byte)networkStream.ReadByte();
                         else
-                            buffer[savest2] = 0;
+                            break;
                     }
                 }
-                return count;
+                return savest2;
 
             }
 
-            // The count Read returns is not used; count is always returned.
-            Port.Read(buffer, 0, count);
-            return count;
+            // Read may return fewer than count bytes; its count is returned.
+            return Port.Read(buffer, 0, count);
         }
 
         public int TryReadBytes(ref byte[] buffer, int count, int timeout = 500)
@@ -355,10 +354,10 @@ namespace SerialTcpLink
                             if (networkStream.DataAvailable)
                                 buffer[savest2] = (byte)networkStream.ReadByte();
                             else
-                                buffer[savest2] = 0;
+                                break;
                         }
                     }
-                    return count;
+                    return savest2;
 
                 }
 
@@ -366,8 +365,7 @@ namespace SerialTcpLink
                 // otherwise, or on any exception, returns 0.
                 if (Port.BytesToRead >= count || WaitForBytes(count, timeout))
                 {
-                    Port.Read(buffer, 0, count);
-                    return count;
+                    return Port.Read(buffer, 0, count);
                 }
 
                 return 0;
@@ -401,10 +399,10 @@ namespace SerialTcpLink
                             if (networkStream.DataAvailable)
                                 result[savest2] = (byte)networkStream.ReadByte();
                             else
-                                result[savest2] = 0;
+                                break;
                         }
                     }
-                    return result;
+                    return savest2 == count ? result : failed;
 
                 }
 
@@ -602,8 +600,8 @@ namespace SerialTcpLink
             {
                 tcpClient = new System.Net.Sockets.TcpClient();
                 var result = tcpClient.BeginConnect(host, Convert.ToInt32(port), null, null);
-                // The connect attempt gets 3000 ms; a timeout is thrown and caught to return
-                // false.
+                // The connect attempt gets 3000 ms; a timeout is thrown and caught, the client is
+                // closed and false is returned.
                 var success = result.AsyncWaitHandle.WaitOne(3000);
 
                 if (!success)
@@ -616,6 +614,9 @@ namespace SerialTcpLink
             }
             catch
             {
+                if (tcpClient != null)
+                    tcpClient.Close();
+                tcpClient = null;
                 return false;
             }
         }
