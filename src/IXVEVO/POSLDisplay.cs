@@ -269,7 +269,7 @@ namespace IXVEVO
             CurrentWindow = 0;
             CursorColumn = 0;
             CursorRow = 0;
-            CursorType = 0;
+            CursorType = (int)Constant.CursorType.CursorOff;
             CustomGlyphList = "";
             DeviceWindows = 4;
             GlyphHeight = 7;
@@ -350,7 +350,7 @@ namespace IXVEVO
             // FireStatusEvent on every state change.
             if (pDispatch != null)
                 FireStatusEvent = new CSControlEvent(ref pDispatch);
-            return ResultCodeExtended = ResultCode = 0;
+            return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
         }
         #endregion
         #region public int ClaimDevice()
@@ -370,7 +370,7 @@ namespace IXVEVO
             {
                 function = "ClaimDevice";
                 
-                if (Claimed) return ResultCodeExtended = ResultCode = 0;
+                if (Claimed) return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
                 ResultCodeExtended = 0;
                 if (!serial.Open(sPort, nBaud))
                 {
@@ -856,7 +856,7 @@ namespace IXVEVO
                 serial.Close();
                 return ResultCode = (int)Constant.OposResults.OPOS_E_FAILURE;
             }
-            return ResultCodeExtended = ResultCode = 0;
+            return ResultCodeExtended = ResultCode = (int)Constant.OposResults.OPOS_SUCCESS;
         }
 
         #endregion
@@ -874,13 +874,13 @@ namespace IXVEVO
                 {
                     Thread.Sleep(3500);
                     int bd = acp;
-                    SetPropertyNumber(5001, acp == 437 ? 9320 : 437);
+                    SetPropertyNumber((int)Constant.PropertyNumber.CharacterSet, acp == 437 ? 9320 : 437);
                     Thread.Sleep(200);
-                    SetPropertyNumber(5001, bd);
+                    SetPropertyNumber((int)Constant.PropertyNumber.CharacterSet, bd);
                     Thread.Sleep(200);
                     for(int i = 1; i <= nWindow; i++)
                         if (bUnicode && bR2L_Out && (CSwin[i].MarqueeType == 3 || CSwin[i].MarqueeType == 4))
-                            SetPropertyNumber(5014, CSwin[i].MarqueeType);
+                            SetPropertyNumber((int)Constant.PropertyNumber.MarqueeType, CSwin[i].MarqueeType);
                     ReWinShow = true;
                     RefreshDisplay(Temp_Display_Data);
                 }
@@ -2282,7 +2282,7 @@ namespace IXVEVO
                     CheckHealthText = "Internal HCheck: Complete";
                     break;
                 case 2:
-                    if(ResultCode == 0)
+                    if(ResultCode == (int)Constant.OposResults.OPOS_SUCCESS)
                     {
                         // Level 2 shows a test line on the display only when the id check passed.
                         serial.SendData("Exteractive HCheck!!\rDevice=" + DeviceName);
@@ -3075,21 +3075,18 @@ namespace IXVEVO
         /// </summary>
         private bool UpdateLD960_V2(byte[] Bin)
         {
-            byte[] cp1 = new byte[] { 0x1C, 0x3E, 0x03 };
-            byte[] cp2 = new byte[] { 0x1b, 0xea, 0x4c, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55 };
             byte[] cp3 = new byte[] { 0, 9, 6 };
             byte[] cp4 = new byte[] { 1, 10, 7 };
-            byte[] cp5 = new byte[] { 5, 85, 170 };
             try
             {
                 serial.Close();
                 if (!serial.Open(sPort, nBaud)) return false;
                 serial.ClearComPortBuff();
-                if (!serial.Check_return(cp1, 0xAA, 1)) return false;
+                if (!serial.Check_return(CMD.baud115200, 0xAA, 1)) return false;
                 serial.Close();
                 if (!serial.Open(sPort, 115200)) return false;
                 if (serial.ReadByte(1, 2000)[0] != 0xBB) return false;
-                serial.SendData(cp2, false);
+                serial.SendData(CMD.IspLD9601stcmd, false);
                 serial.SendData(cp3, false);
                 serial.CheckComPortBuffSize(2, 2000); serial.ReadByte(2, 500);
                 if (!serial.Check_return(cp4, 0xAA, 1)) return false;
@@ -3127,7 +3124,6 @@ namespace IXVEVO
             byte[] cp2 = new byte[] { 0x1B, 0xEF, 0x4C, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55 };
             byte[] cp3 = new byte[] { 0, 9, 6 };
             byte[] cp4 = new byte[] { 1, 10, 7 };
-            byte[] cp5 = new byte[] { 5, 85, 170 };
             try
             {
                 serial.Close();
@@ -3159,7 +3155,7 @@ namespace IXVEVO
                     if (bd) break;
                 }
                 if (i == 100) return false;
-                return serial.Check_return(cp5, 0xAA, 1);
+                return serial.Check_return(CMD.Update_Success, 0xAA, 1);
             }
             catch
             {
@@ -3172,24 +3168,19 @@ namespace IXVEVO
         /// </summary>
         private bool UpdateLD960(byte[] Bin)
         {
-            byte[] cp3 = new byte[] { 0, 85, 170 };
-            byte[] cp4 = new byte[] { 2, 85, 170 };
-            byte[] cp5 = new byte[] { 5, 85, 170 };
-            byte[] cp6 = new byte[] { 0x1b, 0xea, 0x4c, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55 };
-            byte[] cp7 = new byte[1];
             try
             {
                 bool b = true;
                 serial.Close();
                 if (!serial.Open(sPort, nBaud)) return false;
                 serial.ClearComPortBuff();
-                if (!serial.Check_return(cp4, 0xAA, 1))
+                if (!serial.Check_return(CMD.bootloader, 0xAA, 1))
                 {
-                    serial.SendData(cp6, false);
+                    serial.SendData(CMD.IspLD9601stcmd, false);
                     Thread.Sleep(1000);
-                    b = serial.Check_return(cp4, 0xAA, 1);
+                    b = serial.Check_return(CMD.bootloader, 0xAA, 1);
                 }
-                b = b && serial.Check_return(cp3, 0xAA, 1);
+                b = b && serial.Check_return(CMD.Erase, 0xAA, 1);
                 if (!b) return false;
                 byte[] Send_Data_2 = new byte[262];
                 Send_Data_2[0] = 1; Send_Data_2[1] = 85; Send_Data_2[2] = 170;
@@ -3210,7 +3201,7 @@ namespace IXVEVO
                     }
                     Application.DoEvents();
                 }
-                return serial.Check_return(cp5, 0xAA, 1);
+                return serial.Check_return(CMD.Update_Success, 0xAA, 1);
             }
             catch
             {
@@ -3227,7 +3218,6 @@ namespace IXVEVO
             byte[] send = new byte[17] { 0x1B, 0xCC, 0xDD, 0x4C, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55, 5, 6, 7, 8 };
             byte[] recv = new byte[1];
             byte[] send_A = new byte[2] { 0x55, 0xAA };
-            byte[] send_B = new byte[3] { 0, 85, 170 };
             byte[] send_Finish = new byte[519];
             send_Finish[0] = 1; send_Finish[1] = 250; send_Finish[2] = 0; send_Finish[3] = 0xFB; send_Finish[4] = 0xFF;
             send_Finish[517] = 0x55; send_Finish[518] = 0xAA;
@@ -3253,7 +3243,7 @@ namespace IXVEVO
                 {
                     if (recv[0] == 0x55)
                     {
-                        serial.SendData(send_B, false);
+                        serial.SendData(CMD.Erase, false);
                         serial.CheckComPortBuffSize(1, 5000);
                         serial.ReadData(ref recv, 1, 500);
                         if (recv[0] == 0xAA) break;
@@ -3293,33 +3283,28 @@ namespace IXVEVO
         /// </summary>
         private bool UpdateLCM960(byte[] Bin)
         {
-            byte[] cp3 = new byte[] { 0x02, 0x55, 0xaa };
-            byte[] cp4 = new byte[] { 0x00, 0x55, 0xaa };
-            byte[] cp5 = new byte[] { 0x05, 0x55, 0xaa };
-            byte[] cp6 = new byte[] { 0x1D, 0x49, 0x80, 0x4C, 0x41, 0x42, 0x41, 0x55, 0x4C, 0x41, 0x42, 0x41, 0x55 };
-            byte[] cp7 = new byte[1] { 0x00 };
             try
             {
                 bool b = true;
                 serial.Close();
                 if (!serial.Open(sPort, 115200)) return false;
                 serial.ClearComPortBuff();
-                if (!serial.Check_return(cp3, 0xAA, 1))
+                if (!serial.Check_return(CMD.bootloader, 0xAA, 1))
                 {
                     serial.Close();
                     serial.Open(0, nBaud);
                     serial.SendData(PosDisplayTools.ToByteArray("00000000"), false);
                     serial.ClearComPortBuff();
-                    b = serial.Check_return(cp6, 0xAA, 1);
+                    b = serial.Check_return(CMD.Isp1st, 0xAA, 1);
                     if (b)
                     {
                         serial.Close();
                         serial.Open(0, 115200);
                         Thread.Sleep(2000);
-                        b = serial.Check_return(cp3, 0xAA, 1);
+                        b = serial.Check_return(CMD.bootloader, 0xAA, 1);
                     }
                 }
-                b = b && serial.Check_return(cp4, 0xAA, 5);
+                b = b && serial.Check_return(CMD.Erase, 0xAA, 5);
                 if (!b) return false;
                 byte[] Send_Data_2 = new byte[262];
                 Send_Data_2[0] = 0x01; Send_Data_2[1] = 0x55; Send_Data_2[2] = 0xaa;
@@ -3339,7 +3324,7 @@ namespace IXVEVO
                     }
                     Application.DoEvents();
                 }
-                return serial.Check_return(cp5, 0xAA, 1);
+                return serial.Check_return(CMD.Update_Success, 0xAA, 1);
             }
             catch
             {
