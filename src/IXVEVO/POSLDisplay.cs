@@ -218,11 +218,11 @@ namespace IXVEVO
 
             // Statistics reporting is on only for TD620 here. ClaimDevice also turns it on for
             // LCM960 firmware 16510 and above.
-            CapStatisticsReporting = strDeviceModel == "TD620" ? true : false;
+            CapStatisticsReporting = strDeviceModel == "TD620";
             // bRDevice marks displays that use two cells per wide character. ClaimDevice clears it
             // again when the screen mode turns out to be 2x20.
-            bRDevice = strDeviceModel == "LM300" || strDeviceModel == "LD380" ? true
-                : strDeviceModel == "TD650" ? true : false;
+            bRDevice = strDeviceModel == "LM300" || strDeviceModel == "LD380"
+                || strDeviceModel == "TD650";
 
             getCSLTimes = BlinkRun = BlinkRun_show = bThread = KeyFirmware = TimerRuning = false;
             BlinkNext = DateTime.Now;
@@ -248,11 +248,9 @@ namespace IXVEVO
             CursorUpdate = CapMapCharacterSet = CapICharWait = CapHMarquee = CapDescriptors = CapBrightness 
                 = CapBlinkRate = true;
 
-            System.Reflection.Assembly _assemblyInfo = typeof(POSLDisplay).Assembly;
             sInc = "DORDELIN Technology Corp.";
 
-            System.Version vs = _assemblyInfo.GetName().Version;
-            int iVersion = vs.Major * 10000 + vs.MajorRevision * 1000 + vs.Minor * 100 + vs.MinorRevision * 10 + vs.Revision;
+            System.Version vs = typeof(POSLDisplay).Assembly.GetName().Version;
             ServiceObjectDescription = string.Format("LineDisplay OPOS SO version {0} [2019.05.3 by {1}]", vs.ToString(), sInc);
             TraceSpace = "\t".PadLeft(18);
 
@@ -834,8 +832,8 @@ namespace IXVEVO
                 {
                     // Checks that the code page has a .NET encoding (9320 uses 932). A code page
                     // without one falls back to 437, so later GetEncoding calls cannot fail.
-                    if (acp == 9320) { Encoding gb = System.Text.Encoding.GetEncoding(932); }
-                    else { Encoding gb = System.Text.Encoding.GetEncoding(acp); }
+                    if (acp == 9320) Encoding.GetEncoding(932);
+                    else Encoding.GetEncoding(acp);
                 }
                 catch { acp = 437; }
                 bR2L_Out = (acp == 1256 || acp == 1255 || acp == 720 || acp == 864 || acp == 862);
@@ -946,7 +944,7 @@ namespace IXVEVO
             byte[,] Send_Data_1;
             Encoding Eng; byte[] Temp_Eng;
             int DTA1, DTA2, i;
-            string sTrans, sOut; List<byte> Write_Data_O;
+            List<byte> Write_Data_O;
             byte[,] Write_Array;
             int iLength = 0, iRow = 0, iColumn = 0; // used to control the loop
             int win_row, win_column, LoopIndex;
@@ -1043,7 +1041,6 @@ namespace IXVEVO
                         int K4 = 0;
                         while (K4 < Data.Length)
                         {
-                            char c = sTA[K4];
                             // A two-byte Shift-JIS result is folded into one katakana byte. A
                             // single-byte result is copied as is.
                             Temp_Eng = Eng.GetBytes(sTA[K4].ToString());
@@ -1128,7 +1125,6 @@ namespace IXVEVO
                         int K5 = 0;
                         while (K5 < Data.Length)
                         {
-                            Temp_Eng = Eng.GetBytes(sTA[K5].ToString());
                             Send_Data_1[DTA1, 0] = Eng.GetBytes(sTA[K5].ToString())[0];
                             // A base character and up to two combining marks share one cell. For
                             // example, a Thai consonant with a vowel and a tone mark occupies
@@ -1185,8 +1181,6 @@ namespace IXVEVO
 
             iRow = Send_Data_1.GetLength(0);
             iColumn = Send_Data_1.GetLength(1);
-            sTrans = string.Empty;
-            sOut = string.Empty;
             Write_Data_O = new List<byte>();
             // BinaryConversion 1 packs two text cells of hex digits into one byte, high nibble
             // first. 2 packs three decimal digit cells into one byte. For example, "4F" gives 0x4F
@@ -1490,7 +1484,7 @@ namespace IXVEVO
             {
                 // Errors from any property set are swallowed, and ResultCode is left as it was.
                 int i, j;
-                switch ((int)PropIndex)
+                switch (PropIndex)
                 {
                     #region [無需通知設備]
                     case (int)Constant.PropertyNumber.PowerNotify:
@@ -1559,8 +1553,8 @@ namespace IXVEVO
                         acp = MapCharacterSet ? CharacterSet : acp;
                         try
                         {
-                            if (acp == 9320) { Encoding gb = System.Text.Encoding.GetEncoding(932); }
-                            else { Encoding gb = System.Text.Encoding.GetEncoding(acp); }
+                            if (acp == 9320) Encoding.GetEncoding(932);
+                            else Encoding.GetEncoding(acp);
                         }
                         catch { acp = 437; }
                         bR2L_Out = (acp == 1256 || acp == 1255 || acp == 720 || acp == 864 || acp == 862);
@@ -1606,7 +1600,7 @@ namespace IXVEVO
                         {
                             // The inter-character setting is only changed for Japanese. A value
                             // set here stays in the shared array.
-                            interchar[2] = (byte)(8);
+                            interchar[2] = 8;
                         }
                         serial.SendData(interchar, false);
                         #endregion
@@ -1755,7 +1749,7 @@ namespace IXVEVO
         /// <returns></returns>
         public int GetPropertyNumber(int PropIndex)
         {
-            switch ((int)PropIndex)
+            switch (PropIndex)
             {
                 #region 值
                 case (int)Constant.PropertyNumber.Protection:
@@ -1871,7 +1865,7 @@ namespace IXVEVO
         /// <returns></returns>
         public string GetPropertyString(int PropIndex)
         {
-            switch ((int)PropIndex)
+            switch (PropIndex)
             {
                 case (int)Constant.PropertyString.ProtectionS:
                     return ProtectionS;
@@ -1993,14 +1987,13 @@ namespace IXVEVO
             FileStream fs = new FileStream(FirmwareFileName, FileMode.Open);
             byte[] D = new byte[fs.Length];
             fs.Read(D, 0, D.Length); fs.Close();
-            string dM = strDeviceModel;
             // but 0 means key firmware, which flashes directly. 5 means older firmware. DF reads
             // the version stored at a fixed offset of the image. An old device receiving a new
             // image first jumps to the newer bootloader.
-            bool bV = true; int but = (KeyFirmware ? 0 : 5);
+            bool bV = true; int but = KeyFirmware ? 0 : 5;
             byte[] ver = new byte[10];
             int DF = 0;
-            if (dM == "LD960")
+            if (strDeviceModel == "LD960")
             {
                 for (int i = 0; i < 10; i++) ver[i] = D[0xE5EC + i];
                 DF = PosDisplayTools.ToInt(ver) > 100 ? 5 : 0;
@@ -2029,13 +2022,13 @@ namespace IXVEVO
                     {
                         string sADV = sVidPid.ToUpper().Replace("_", "@@@") + "@@@"
                             + "DORDELIN POS VFD" + "@@@"
-                            + dM + "@@@"
+                            + strDeviceModel + "@@@"
                             + "0000-0000-0000-0000";
                         Down_advSet(sADV);
                     }
                 }
             }
-            else if (dM == "LCM960")
+            else if (strDeviceModel == "LCM960")
             {
                 bool bD = false;
                 bV = UpdateLCM960(D);
@@ -2074,7 +2067,7 @@ namespace IXVEVO
                     {
                         string sADV = sVidPid.ToUpper().Replace("_", "@@@") + "@@@"
                             + "DORDELIN POS LCM" + "@@@"
-                            + dM + "@@@"
+                            + strDeviceModel + "@@@"
                             + "0000-0000-0000-0000";
                         Down_advSet(sADV);
                     }
@@ -2183,7 +2176,7 @@ namespace IXVEVO
                     //dReD[j] 藍,dReD[j + 1] 綠,dReD[j + 2] 紅 每3的倍數皆是一點
                     nP = dReD[j + 2] * 0.299 + dReD[j + 1] * 0.587 + dReD[j] * 0.114;
                     RGB_SUM += nP;
-                    dReD[j + 2] = dReD[j + 1] = dReD[j] = (byte)(int)nP;
+                    dReD[j + 2] = dReD[j + 1] = dReD[j] = (byte)nP;
                     CtR[dReD[j]]++;
                 }
                 // The threshold is the median grey level of the non-white pixels, so about half
@@ -2200,10 +2193,10 @@ namespace IXVEVO
                     if (dReD[j] < thresM)
                     {
                         send_2[dA] |= BBV[kj];
-                        dReD[j + 2] = dReD[j + 1] = dReD[j] = (byte)0;
+                        dReD[j + 2] = dReD[j + 1] = dReD[j] = 0;
                     }
                     else
-                        dReD[j + 2] = dReD[j + 1] = dReD[j] = (byte)255;
+                        dReD[j + 2] = dReD[j + 1] = dReD[j] = 255;
                 }
                 #endregion
                 O.UnlockBits(SD);
@@ -2435,7 +2428,6 @@ namespace IXVEVO
                 reHours = Battery[1] * 1000000 + Battery[2] * 10000 + Battery[3] * 100 + Battery[4];
             }
             catch { reHours = 0; }
-            s = "";
             s += "<?xml version=\"1.0\" ?>" + "\r\n";
             s += "<UPOSStat version=\"1.13.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://www.nrf-arts.org/UnifiedPOS/namespace/\" xsi:schemaLocation=\"http://www.nrf-arts.org/UnifiedPOS/namespace/ UPOSStat.xsd\">";
             s += "<Event>";
@@ -2482,10 +2474,8 @@ namespace IXVEVO
             PowerState = State = (int)Constant.State.State_PowerOnline;
             while (bThread)
             {
-                string sPortTemp = "COM";
-                int PortNumber = OPOSReg.CheckConnectedPort(sPort);
-                string sPortNew = sPortTemp + PortNumber.ToString();
-                if (_port != (sPortNew))
+                string sPortNew = "COM" + OPOSReg.CheckConnectedPort(sPort);
+                if (_port != sPortNew)
                 {
                     _port = sPortNew;
                     if (sPortNew != "COM0")
@@ -2586,7 +2576,7 @@ namespace IXVEVO
                     int CS1 = 0, CS2 = 0, CS3 = 0;
                     if (CSwin[s_Win].Scroll[1] >= 0) { CS1 = 0; CS2 = View_j; CS3 = View_j + (CSwin[s_Win].ViewportWidth - CSwin[s_Win].Scroll[1]); }
                     else { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j; CS3 = View_j_WH; }
-                    for (View_i = View_i, V_R = 0; View_i < View_i_WH; View_i++, V_R++)
+                    for (V_R = 0; View_i < View_i_WH; View_i++, V_R++)
                         for (View_j = CS2, V_C = 0; View_j < CS3; View_j++, V_C++)
                             for (int bK = 0; bK < ByteL; bK++)
                                 Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, CS1 + V_C, bK];
@@ -2596,7 +2586,7 @@ namespace IXVEVO
                     int CS1 = 0, CS2 = 0, CS3 = 0;int n4 = CSwin[s_Win].Columns + CSwin[s_Win].Scroll[1];
                     if (n4 <= CSwin[s_Win].ViewportWidth) { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j_WH - n4; CS3 = View_j_WH; }
                     else { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j; CS3 = View_j_WH; }
-                    for (View_i = View_i, V_R = 0; View_i < View_i_WH; View_i++, V_R++)
+                    for (V_R = 0; View_i < View_i_WH; View_i++, V_R++)
                         for (View_j = CS2, V_C = 0; View_j < CS3; View_j++, V_C++)
                             for (int bK = 0; bK < ByteL; bK++)
                                 Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, CS1 + V_C, bK];
@@ -2829,13 +2819,11 @@ namespace IXVEVO
         }
         private byte BinaryConversionNibble(byte b0, byte b1)
         {
-            byte b = (byte) ((byte)(BinaryConvert(b0) << 4) + BinaryConvert(b1));
-            return b;
+            return (byte)((BinaryConvert(b0) << 4) + BinaryConvert(b1));
         }
         private byte BinaryConversionDecimal(byte b0, byte b1, byte b2)
         {
-            byte b = (byte)(BinaryConvert(b0) * 100 + BinaryConvert(b1) * 10 + BinaryConvert(b2));
-            return b;
+            return (byte)(BinaryConvert(b0) * 100 + BinaryConvert(b1) * 10 + BinaryConvert(b2));
         }
 
         /// <summary>
@@ -2879,7 +2867,7 @@ namespace IXVEVO
                         // Every other cell is widened to 16-bit units and wrapped in the
                         // 1B74FF0E20 / 1B74FF0F20 prefix and a 0000 terminator.
                         if (Send_T.Length == 2 && acp == 437 && C2[i,j,1] == 0 && PosDisplayTools.HexStringToInt(Send_T) < 0x80) 
-                            bS = acp == 437 ? false : true;
+                            bS = acp != 437;
                         else
                         {
                             bS = true;
