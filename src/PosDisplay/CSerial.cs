@@ -14,7 +14,7 @@ namespace IXVEVO
         /// <summary>
         /// Static, so writes from every instance are serialized, not just those on the same port.
         /// </summary>
-        private static System.Object Lock_Serial = new System.Object();
+        private static object Lock_Serial = new object();
 
         public SerialPort serialPort;
         public string iPort;
@@ -261,10 +261,6 @@ namespace IXVEVO
             if (bEthernet) return(SendData(System.Text.Encoding.ASCII.GetBytes(DataStr), false));
             try
             {
-                if (bRecord)
-                {
-                }
-
                 lock (Lock_Serial)
                 {
                     while (serialPort.BytesToWrite != 0) Application.DoEvents();
@@ -518,7 +514,7 @@ namespace IXVEVO
                         // After the stop byte, or with no stop byte set, a 25 ms gap ends the
                         // reply; otherwise up to 500 ms more is allowed for the rest.
                         int sleep = stop == 0 || data[cnt - 1] == stop ? 25 : 500;
-                        bool checkbs = CheckComPortBuffSize(1, sleep);
+                        CheckComPortBuffSize(1, sleep);
                         if (!stream.DataAvailable)
                             bb = -1;
                         else
@@ -566,8 +562,7 @@ namespace IXVEVO
             catch
             {
                 // On error a single zero byte is returned, not an empty array.
-                byte[] data = new byte[1];
-                return(data);
+                return(new byte[1]);
             }
         }
 
@@ -587,7 +582,7 @@ namespace IXVEVO
             return(RBuff);
         }
 
-        public bool Check_return(byte[] CMD, byte bReturn = (byte)170, int times = 1)
+        public bool Check_return(byte[] CMD, byte bReturn = 170, int times = 1)
         {
             // After each byte is checked it is overwritten with a value unequal to bReturn, so a
             // read that leaves Data unchanged cannot pass as a repeated reply.
@@ -619,11 +614,10 @@ namespace IXVEVO
             try
             {
                 tcp = new TcpClient();
-                IAsyncResult result = (tcp.BeginConnect(IP, PosDisplayTools.ToInt(Port), null, null));
+                IAsyncResult result = tcp.BeginConnect(IP, PosDisplayTools.ToInt(Port), null, null);
                 // Waits at most 3 s for the connection; on timeout or refusal the client is closed
                 // and false is returned.
-                bool success = result.AsyncWaitHandle.WaitOne(3000);
-                if (!success) throw new Exception("Failed to connect.");
+                if (!result.AsyncWaitHandle.WaitOne(3000)) throw new Exception("Failed to connect.");
 
                 stream = tcp.GetStream();
                 // Blocking reads and writes then give up after 1 s.

@@ -2,7 +2,6 @@ using System;
 
 using Reg = Microsoft.Win32.Registry;
 using RegKey = Microsoft.Win32.RegistryKey;
-using RegValueKind = Microsoft.Win32.RegistryValueKind;
 
 using System.Management;
 
@@ -348,7 +347,7 @@ namespace IXVEVO
  		public static string[] GetPortName()
         {
             String[] StrSplit = { "\n" };
-            String StrLsit = "";
+            String StrList = "";
 
             try
             {
@@ -383,7 +382,7 @@ namespace IXVEVO
                             // ii - 1 also removes the space before "(COM"; a name starting with
                             // "(COM" would make this negative and the entry is skipped by the
                             // catch.
-                            StrLsit += (jj.Substring(0, jj.Length - 1) + " : " + sName.Substring(0, ii - 1) + BT + "\n");
+                            StrList += (jj.Substring(0, jj.Length - 1) + " : " + sName.Substring(0, ii - 1) + BT + "\n");
                         }
                     }
                     catch
@@ -393,7 +392,7 @@ namespace IXVEVO
             }
             catch
             { }
-            return(StrLsit.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries));
+            return(StrList.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries));
         }
 
         /// <summary>
@@ -403,8 +402,8 @@ namespace IXVEVO
         public static string[] GetPortInf()
         {
             String[] StrSplit = { "\n" };
-            String StrLsit = "";
-            String StrLsit2 = "";
+            String StrList = "";
+            String StrList2 = "";
             try
             {
                 ManagementObjectSearcher searcher = new
@@ -451,10 +450,10 @@ namespace IXVEVO
                             int ii = sName.IndexOf("(COM");
                             String sEnd1 = sName.Substring(ii + 1); //sEnd1 = "COM4)"
                             sEnd1 = sEnd1.Substring(0, sEnd1.Length - 1); //sEnd1 = "COM4"
-                            StrLsit += (sID + "@" + sEnd1 + " : " + sName.Substring(0, ii - 1) + BT + "\n");
+                            StrList += (sID + "@" + sEnd1 + " : " + sName.Substring(0, ii - 1) + BT + "\n");
                             // A parallel list of bare port names kept in the same order, used only
                             // as sort keys.
-                            StrLsit2 += (sEnd1 + "\n");
+                            StrList2 += (sEnd1 + "\n");
                         }
                     }
                     catch
@@ -466,12 +465,12 @@ namespace IXVEVO
             {
                 return(null);
             }
-            String[] aStrCOM = StrLsit.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries);
+            String[] aStrCOM = StrList.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries);
             try
             {
                 // Converts "COMn" to n; a name ToInt cannot turn into a number leads to the null
                 // return below.
-                int[] aintCOM = PosDisplayTools.ToInt(StrLsit2.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries));
+                int[] aintCOM = PosDisplayTools.ToInt(StrList2.Split(StrSplit, StringSplitOptions.RemoveEmptyEntries));
                 for (int ii = 0; ii < aintCOM.Length; ii++)
                 {
                     // Bubble sort on port number, swapping the display lines in step so both
@@ -586,7 +585,7 @@ namespace IXVEVO
 
                     foreach (string strVid_Pid in Vid_Pid)
                     {
-                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid);
+                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\\' + strVid_Pid);
                         if (rkTmp != null)
                         {
                             string[] SerialNum = rkTmp.GetSubKeyNames();
@@ -594,7 +593,7 @@ namespace IXVEVO
 
                             foreach (string strSerialNum in SerialNum)
                             {
-                                rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid + '\u005C' + strSerialNum + "\\Device Parameters");
+                                rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\\' + strVid_Pid + '\\' + strSerialNum + "\\Device Parameters");
                                 if (rkTmp != null)
                                 {
                                     if (Port == (string)rkTmp.GetValue("PortName"))
@@ -634,7 +633,7 @@ namespace IXVEVO
 
                     foreach (String strVid_Pid in Vid_Pid)
                     {
-                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid);
+                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\\' + strVid_Pid);
                         if (rkTmp != null)
                         {
                             String[] SerialNum = rkTmp.GetSubKeyNames();
@@ -642,13 +641,13 @@ namespace IXVEVO
 
                             foreach (String strSerialNum in SerialNum)
                             {
-                                rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid + '\u005C' + strSerialNum + "\\Device Parameters");
+                                rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\\' + strVid_Pid + '\\' + strSerialNum + "\\Device Parameters");
                                 if (rkTmp != null)
                                 {
                                     if (Port == (string)rkTmp.GetValue("PortName"))
                                     {
                                         rkTmp.Close();
-                                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\u005C' + strVid_Pid + '\u005C' + strSerialNum);
+                                        rkTmp = Reg.LocalMachine.OpenSubKey(strSubKey + '\\' + strVid_Pid + '\\' + strSerialNum);
                                         Name = (String)rkTmp.GetValue("FriendlyName");
                                         rkTmp.Close();
                                         // The "(COMn)" suffix is cut so only the device name
