@@ -21,19 +21,16 @@ namespace IXVEVO
 
         public static int[] SplitToIntArray(string sIn, string[] spr)
         {
-            // Step 1
             string[] strArray = sIn.Split(spr, StringSplitOptions.RemoveEmptyEntries);
             int[] numArray = new int[strArray.Length];
 
             int num2 = strArray.Length - 1;
 
-            // Step 2
             for (int i = 0; i <= num2; i++)
             {
                 numArray[i] = ToInt(strArray[i]);
             }
 
-            // Step 3
             return numArray;
         }
 
@@ -692,16 +689,16 @@ namespace IXVEVO
 
         public static int ToInt(string T)
         {
-            int num = 0;
+            int value = 0;
             for (int i = 0; i < T.Length; i++)
             {
                 if (char.IsNumber(T[i]))
                 {
-                    num = unchecked(num * 10) + (T[i] - 48);
+                    value = unchecked(value * 10) + (T[i] - 48);
                 }
             }
 
-            return num;
+            return value;
         }
 
         public static int ToInt(bool T)
@@ -721,11 +718,11 @@ namespace IXVEVO
             for (int i = 0; i < T.Length; i++)
             {
                 numArray[i] = 0;
-                for (int num = 0; num < T[i].Length; num++)
+                for (int k = 0; k < T[i].Length; k++)
                 {
-                    if (char.IsNumber(T[i][num]))
+                    if (char.IsNumber(T[i][k]))
                     {
-                        numArray[i] = unchecked(numArray[i] * 10) + (T[i][num] - 48);
+                        numArray[i] = unchecked(numArray[i] * 10) + (T[i][k] - 48);
                     }
                 }
             }
@@ -772,12 +769,12 @@ namespace IXVEVO
 
         public static int HexStringToInt(string hex)
         {
-            int num = 0;
+            int value = 0;
             for (int i = 0; i < hex.Length; i++)
             {
-                num = (num * 16) + To16I(hex[i]);
+                value = (value * 16) + To16I(hex[i]);
             }
-            return num;
+            return value;
         }
 
         public static string ToHexS(int value)
@@ -1437,7 +1434,7 @@ namespace IXVEVO
 
         public static bool IsRightToLeftChar(int c)
         {
-            bool flag;
+            bool rightToLeft;
             switch (c)
             {
                 case 1470:
@@ -1453,7 +1450,7 @@ namespace IXVEVO
                 case 8207:
                 case 64285:
                     {
-                        flag = true;
+                        rightToLeft = true;
                         break;
                     }
                 default:
@@ -1483,16 +1480,16 @@ namespace IXVEVO
                             || ((c >= 68416) && (c <= 68680))
                             || ((c >= 126464) && (c <= 126651)))
                         {
-                            flag = true;
+                            rightToLeft = true;
                         }
                         else
                         {
-                            flag = false;
+                            rightToLeft = false;
                         }
                         break;
                     }
             }
-            return flag;
+            return rightToLeft;
         }
 
         public static bool CheckCombineWord(int c)
@@ -1510,18 +1507,18 @@ namespace IXVEVO
 
         public static int CheckVietnam(int B0, int B1)
         {
-            int num;
+            int layout;
             switch (B1)
             {
                 case 1:
                     {
                         if ((((B0 != 40) && (B0 != 0x29)) && (B0 != 0x68)) && (B0 != 0x69))
                         {
-                            num = 1;
+                            layout = 1;
                         }
                         else
                         {
-                            num = 2;
+                            layout = 2;
                         }
                         break;
                     }
@@ -1529,31 +1526,31 @@ namespace IXVEVO
                     {
                         if ((((((((B0 != 0xc3) && (B0 != 0xcc)) && (B0 != 210)) && (B0 != 0xd5)) && (B0 != 0xdd)) && ((B0 != 0xe3) && (B0 != 0xec))) && ((B0 != 0xf2) && (B0 != 0xf5))) && (B0 != 0xfd))
                         {
-                            num = 0;
+                            layout = 0;
                         }
                         else
                         {
-                            num = 3;
+                            layout = 3;
                         }
                         break;
                     }
                 case 30:
                     {
-                        num = 2;
+                        layout = 2;
                         break;
                     }
                 case 0xee:
                     {
-                        num = 3;
+                        layout = 3;
                         break;
                     }
                 default:
                     {
-                        num = 0;
+                        layout = 0;
                         break;
                     }
             }
-            return num;
+            return layout;
         }
 
         public static string TraceProperty(int PropIndex)
@@ -2119,26 +2116,26 @@ namespace IXVEVO
         public static int GetScreenMode(byte[] BufferData, ref int[,] ScreenModeArray, ref string ScreenModeList)
         {
             string sData = "";
-            int i;
-            int num2;
-            int num3;
-            int num4 = BufferData[0];
+            int mode;
+            int rows;
+            int columns;
+            int current = BufferData[0];
             int row = 0;
             for (int uIndex = 1; uIndex < BufferData.Length; uIndex++)
             {
-                i = BufferData[uIndex];
+                mode = BufferData[uIndex];
                 uIndex++;
-                num2 = 0;
+                rows = 0;
                 while (BufferData[uIndex] != 120)
                 {
-                    num2 = (10 * num2) + ToInt(BufferData[uIndex]);
+                    rows = (10 * rows) + ToInt(BufferData[uIndex]);
                     uIndex++;
                 }
                 uIndex++;
-                num3 = 0;
+                columns = 0;
                 while (BufferData[uIndex] != 0x2c && BufferData[uIndex] != 10 && BufferData[uIndex] != 11)
                 {
-                    num3 = (10 * num3) + ToInt(BufferData[uIndex]);
+                    columns = (10 * columns) + ToInt(BufferData[uIndex]);
                     if (BufferData[uIndex] == 0)
                     {
                         break;
@@ -2146,11 +2143,11 @@ namespace IXVEVO
                     uIndex++;
                 }
 
-                ScreenModeArray[row, 0] = i;
-                ScreenModeArray[row, 1] = num2;
-                ScreenModeArray[row, 2] = num3;
+                ScreenModeArray[row, 0] = mode;
+                ScreenModeArray[row, 1] = rows;
+                ScreenModeArray[row, 2] = columns;
                 row++;
-                sData = sData + num2.ToString() + "x" + num3.ToString();
+                sData = sData + rows.ToString() + "x" + columns.ToString();
                 if (BufferData[uIndex] == 0 || BufferData[uIndex] == 11)
                 {
                     break;
@@ -2159,47 +2156,47 @@ namespace IXVEVO
             }
 
             ScreenModeList = sData;
-            return num4;
+            return current;
         }
 
         public static void GetScreenMode_LD380(byte[] BufferData, ref int[,] ScreenModeArray, ref string ScreenModeList)
         {
             string str = "";
-            int num7 = 0;
+            int index = 0;
             int row = 0;
             while (true)
             {
-                int num = BufferData[num7];
-                num7++;
-                int num2 = 0;
-                while (BufferData[num7] != 120)
+                int mode = BufferData[index];
+                index++;
+                int rows = 0;
+                while (BufferData[index] != 120)
                 {
-                    num2 = (10 * num2) + ToInt(BufferData[num7]);
-                    num7++;
+                    rows = (10 * rows) + ToInt(BufferData[index]);
+                    index++;
                 }
-                num7++;
-                int num3 = 0;
-                while (BufferData[num7] != 0x2c)
+                index++;
+                int columns = 0;
+                while (BufferData[index] != 0x2c)
                 {
-                    num3 = (10 * num3) + ToInt(BufferData[num7]);
-                    if (BufferData[num7] == 0)
+                    columns = (10 * columns) + ToInt(BufferData[index]);
+                    if (BufferData[index] == 0)
                     {
                         break;
                     }
-                    num7++;
+                    index++;
                 }
 
-                ScreenModeArray[row, 0] = num;
-                ScreenModeArray[row, 1] = num2;
-                ScreenModeArray[row, 2] = num3;
+                ScreenModeArray[row, 0] = mode;
+                ScreenModeArray[row, 1] = rows;
+                ScreenModeArray[row, 2] = columns;
                 row++;
-                str = str + num2.ToString() + "x" + num3.ToString();
-                if (BufferData[num7] == 0)
+                str = str + rows.ToString() + "x" + columns.ToString();
+                if (BufferData[index] == 0)
                 {
                     break;
                 }
                 str += ",";
-                num7++;
+                index++;
             }
 
             ScreenModeList = str;
