@@ -1987,18 +1987,19 @@ namespace IXVEVO
             FileStream fs = new FileStream(FirmwareFileName, FileMode.Open);
             byte[] D = new byte[fs.Length];
             fs.Read(D, 0, D.Length); fs.Close();
-            // but 0 means key firmware, which flashes directly. 5 means older firmware. DF reads
-            // the version stored at a fixed offset of the image. An old device receiving a new
-            // image first jumps to the newer bootloader.
-            bool bV = true; int but = KeyFirmware ? 0 : 5;
+            // deviceFW is Complex_2015 for key firmware, which flashes directly, and
+            // LD960_Before2015 for older firmware. fileFW reads the version stored at a fixed
+            // offset of the image. An old device receiving a new image first jumps to the newer
+            // bootloader.
+            bool bV = true; int deviceFW = KeyFirmware ? FWVer.Complex_2015 : FWVer.LD960_Before2015;
             byte[] ver = new byte[10];
-            int DF = 0;
+            int fileFW = FWVer.Complex_2015;
             if (strDeviceModel == "LD960")
             {
                 for (int i = 0; i < 10; i++) ver[i] = D[0xE5EC + i];
-                DF = PosDisplayTools.ToInt(ver) > 100 ? 5 : 0;
-                if (but == 0) bV = UpdateLD960(D);
-                else if (but == 5 && DF == 0)
+                fileFW = PosDisplayTools.ToInt(ver) > 100 ? FWVer.LD960_Before2015 : FWVer.Complex_2015;
+                if (deviceFW == FWVer.Complex_2015) bV = UpdateLD960(D);
+                else if (deviceFW == FWVer.LD960_Before2015 && fileFW == FWVer.Complex_2015)
                 {
                     bV = JumpToLD960_V3();
                     if (bV)
@@ -2007,10 +2008,10 @@ namespace IXVEVO
                         bV = UpdateLD960(D);
                     }
                 }
-                else if (but == 5) bV = UpdateLD960_V2(D);
+                else if (deviceFW == FWVer.LD960_Before2015) bV = UpdateLD960_V2(D);
                 // After a new-style LD960 image the device is reopened. If it no longer reports a
                 // known VID, the USB descriptors are rewritten.
-                if (bV && DF == 0)  //LD960 v3.1 復歸有問題
+                if (bV && fileFW == FWVer.Complex_2015)  //LD960 v3.1 復歸有問題
                 {
                     serial.Close();
                     Thread.Sleep(5000);
@@ -2052,10 +2053,10 @@ namespace IXVEVO
                     }
                     if (bD) break;
                 }
-                DF = 4;int verIN = PosDisplayTools.ToInt(ver);
+                fileFW = FWVer.LM960_Before2015;int verIN = PosDisplayTools.ToInt(ver);
                 if ((verIN > 15800 && verIN < 117000)
-                    ) DF = 0;
-                if (bV && DF == 0)
+                    ) fileFW = FWVer.Complex_2015;
+                if (bV && fileFW == FWVer.Complex_2015)
                 {
                     serial.Close();
                     Thread.Sleep(5000);
