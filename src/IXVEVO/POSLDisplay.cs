@@ -32,7 +32,7 @@ namespace IXVEVO
         int DotType = 0; int MCUType = 0;
         bool KeyFirmware = false;
         bool bThread = false;
-        bool TimerRuning = false; bool BlinkRun = false; bool BlinkRun_show = false;
+        bool TimerRunning = false; bool BlinkRun = false; bool BlinkRun_show = false;
         bool getCSLTimes = false;
         bool DSRsupport = false;
         string strDeviceModel;
@@ -224,7 +224,7 @@ namespace IXVEVO
             bRDevice = strDeviceModel == "LM300" || strDeviceModel == "LD380"
                 || strDeviceModel == "TD650";
 
-            getCSLTimes = BlinkRun = BlinkRun_show = bThread = KeyFirmware = TimerRuning = false;
+            getCSLTimes = BlinkRun = BlinkRun_show = bThread = KeyFirmware = TimerRunning = false;
             BlinkNext = DateTime.Now;
 
             serial = new CSerial();
@@ -1377,12 +1377,12 @@ namespace IXVEVO
             if (Attribute == 1 || Attribute == 3)
             {
                 BlinkRun = true;
-                function = "TimerRuning";
+                function = "TimerRunning";
                 BlinkNext = DateTime.Now;
-                bDoTimer = TimerRuning = true;
+                bDoTimer = TimerRunning = true;
                 if (LoopTimer == null)
                 {
-                    bDoTimer = TimerRuning = true;
+                    bDoTimer = TimerRunning = true;
                     LoopTimer = new System.Timers.Timer();
                     LoopTimer.Elapsed += new System.Timers.ElapsedEventHandler(TimerRun);
                     LoopTimer.Interval = 20; LoopTimer.AutoReset = LoopTimer.Enabled = true;
@@ -1685,11 +1685,11 @@ namespace IXVEVO
                                         { CSwin[i].Data[l, j, 0] = 0x00; CSwin[i].Data[l, j, 1] = 0x30; }
                             }
                         }
-                        CSwin[i].MarqueTimeNext = DateTime.Now;
+                        CSwin[i].MarqueeTimeNext = DateTime.Now;
 
                         if (MarqueeType != 5 && MarqueeType != 0)
                         {
-                            bDoTimer = TimerRuning = true;
+                            bDoTimer = TimerRunning = true;
                             if (LoopTimer == null)
                             {
                                 LoopTimer = new System.Timers.Timer();
@@ -1890,7 +1890,7 @@ namespace IXVEVO
             return "0";
         }
         #endregion
-        #region "Window oparation"
+        #region "Window operation"
         #region public int CreateWindow(int ViewportRow, int ViewportColumn, int ViewportHeight, int ViewportWidth, int WindowHeight, int WindowWidth)
         /// <summary>
         /// The CreateWindow method defines the viewport and resolution (window height and width) of the viewport in the device display window or video memory.
@@ -2995,7 +2995,7 @@ namespace IXVEVO
             CSwins.DoTimes_W = ViewWidth > WinColumn ? WinColumn : ViewWidth;
             CSwins.MarqueeType = CSwins.MarqueeFormat = 0;
             CSwins.MarqueeRepeatWait = CSwins.MarqueeUnitWait = 500;
-            CSwins.InterCharacterWait = 0; CSwins.MarqueTimeNext = DateTime.Now;
+            CSwins.InterCharacterWait = 0; CSwins.MarqueeTimeNext = DateTime.Now;
             CSwins.CursorRow = CSwins.CursorColumn = 0;
             CSwins.Scroll = new int[2];
             CSwins.IniScroll = new int[4] { ViewHeight, -WinRow, ViewWidth, -WinColumn };
@@ -3018,7 +3018,7 @@ namespace IXVEVO
         /// </summary>
         private long UnicodeOneLineScroll()
         {
-            TimerRuning = bDoTimer = false;
+            TimerRunning = bDoTimer = false;
             string s1 = "", s2 = "";
             for (int i = 0; i < CSwin[CurrentWindow].Rows; i++)
             {
@@ -3402,14 +3402,14 @@ namespace IXVEVO
         #region "TimerRun"
         /// <summary>
         /// Timer tick, every 20 ms. It toggles blinking at BlinkRate and advances each marquee
-        /// window when its MarqueTimeNext is due. TimerRuning acts as a re-entry guard: it is
+        /// window when its MarqueeTimeNext is due. TimerRunning acts as a re-entry guard: it is
         /// cleared while a tick runs and set again in finally, so overlapping ticks are dropped.
         /// </summary>
         void TimerRun(Object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (bDoTimer && TimerRuning && serial.IsOpen)
+            if (bDoTimer && TimerRunning && serial.IsOpen)
             {
-                TimerRuning = false;
+                TimerRunning = false;
                 try
                 {
                     lock(myLock)
@@ -3461,9 +3461,9 @@ namespace IXVEVO
                             // MarqueeType 5, or is in MarqueeType 0. When every window 1..nWindow
                             // has stopped and nothing blinks, the timer is disposed.
                             if (!(CSwin_arr[s_Win] != -1 && N1 != 5) || (N1 == 0)) { StopCnt++; }
-                            else if (CSwin[s_Win].MarqueeRepeat && dtStart >= CSwin[s_Win].MarqueTimeNext)
+                            else if (CSwin[s_Win].MarqueeRepeat && dtStart >= CSwin[s_Win].MarqueeTimeNext)
                             { CSwin[s_Win].MarqueeRepeat = false; s_Win--; }
-                            else if (!CSwin[s_Win].MarqueeRepeat && dtStart >= CSwin[s_Win].MarqueTimeNext)
+                            else if (!CSwin[s_Win].MarqueeRepeat && dtStart >= CSwin[s_Win].MarqueeTimeNext)
                             {
 
                                 //並跑馬
@@ -3485,7 +3485,7 @@ namespace IXVEVO
                                                            CSwin[s_Win].Scroll[1], -CSwin[s_Win].Scroll[1]};
                                     int jj = N1 - 1;
                                     
-                                    if (S_W[jj] > CSwin[s_Win].BorderScroll[jj]) CSwin[s_Win].MarqueTimeNext 
+                                    if (S_W[jj] > CSwin[s_Win].BorderScroll[jj]) CSwin[s_Win].MarqueeTimeNext 
                                             = dtStart.AddMilliseconds(CSwin[s_Win].MarqueeUnitWait);
                                     else
                                     {
@@ -3493,7 +3493,7 @@ namespace IXVEVO
                                         // for 3-4.
                                         CSwin[s_Win].Scroll[jj / 2] = CSwin[s_Win].IniScroll[jj];
                                         CSwin[s_Win].MarqueeRepeat = true;
-                                        CSwin[s_Win].MarqueTimeNext = dtStart.AddMilliseconds(CSwin[s_Win].MarqueeRepeatWait);
+                                        CSwin[s_Win].MarqueeTimeNext = dtStart.AddMilliseconds(CSwin[s_Win].MarqueeRepeatWait);
                                     }
                                 }
                             }
@@ -3501,10 +3501,10 @@ namespace IXVEVO
                         if ((StopCnt >= nWindow && !BlinkRun) || !bDoTimer)       //Timer 無限Loop的停止條件
                         {
                             // LoopTimer is nulled so the next blink or marquee request creates a
-                            // new timer. TimerRuning is set to true so that later requests find
+                            // new timer. TimerRunning is set to true so that later requests find
                             // the guard open.
                             LoopTimer.Enabled = bDoTimer = false; LoopTimer = null;
-                            TimerRuning = true;
+                            TimerRunning = true;
                             GC.Collect();
                             Application.DoEvents();
                         }
@@ -3528,7 +3528,7 @@ namespace IXVEVO
                 }
                 finally
                 {
-                    TimerRuning = true;
+                    TimerRunning = true;
                 }
             }
         }
@@ -3580,7 +3580,7 @@ namespace IXVEVO
             public int DoTimes_H;
             public int DoTimes_W;
             public bool MarqueeRepeat;
-            public DateTime MarqueTimeNext;
+            public DateTime MarqueeTimeNext;
             public byte[, ,] Data;
             public int[] Scroll;
             public int[] IniScroll;
