@@ -2703,15 +2703,15 @@ namespace IXVEVO
                     CSwin[s_Win].Scroll[0] = CSwin[s_Win].BorderScroll[1];
                 if (CSwin[s_Win].ViewportHeight == CSwin[s_Win].Rows)
                 {
-                    for (int i4 = CSwin[s_Win].Rows - 1, j4, k4; i4 > Units - 1; i4--)
-                        for (j4 = 0; j4 < CSwin[s_Win].Columns; j4++)
-                            for (k4 = 0; k4 < ByteL; k4++)
-                                CSwin[s_Win].Data[i4, j4, k4] = CSwin[s_Win].Data[i4 - Units, j4, k4];
-                    int i5 = CSwin[s_Win].Rows > Units ? Units : CSwin[s_Win].Rows;
-                    for (int j5 = 0, k5, l5; j5 < i5; j5++)
-                        for (k5 = 0; k5 < CSwin[s_Win].Columns; k5++)
-                            for (l5 = 0; l5 < ByteL; l5++)
-                                CSwin[s_Win].Data[j5, k5, l5] = ClearByte[l5];
+                    for (int i = CSwin[s_Win].Rows - 1, j, k; i > Units - 1; i--)
+                        for (j = 0; j < CSwin[s_Win].Columns; j++)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = CSwin[s_Win].Data[i - Units, j, k];
+                    int i1 = CSwin[s_Win].Rows > Units ? Units : CSwin[s_Win].Rows;
+                    for (int i = 0, j, k; i < i1; i++)
+                        for (j = 0; j < CSwin[s_Win].Columns; j++)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = ClearByte[k];
                 }
             }
             else if (bUnicode && bR2L_Out && (CSwin[s_Win].MarqueeType == 3 || CSwin[s_Win].MarqueeType == 4))
@@ -2736,15 +2736,15 @@ namespace IXVEVO
                     CSwin[s_Win].Scroll[1] = CSwin[s_Win].BorderScroll[2];
                 if (CSwin[s_Win].ViewportWidth == CSwin[s_Win].Columns)
                 {
-                    for (int i6 = 0, j6, k6; i6 < CSwin[s_Win].Rows; i6++)
-                        for (j6 = 0; j6 < CSwin[s_Win].Columns - Units; j6++)
-                            for (k6 = 0; k6 < ByteL; k6++)
-                                CSwin[s_Win].Data[i6, j6, k6] = CSwin[s_Win].Data[i6, j6 + Units, k6];
-                    int J4 = CSwin[s_Win].Columns > Units ? CSwin[s_Win].Columns - Units : 0;
-                    for (int i7 = 0, l6, m6; i7 < CSwin[s_Win].Rows; i7++)
-                        for (l6 = J4; l6 < CSwin[s_Win].Columns; l6++)
-                            for (m6 = 0; m6 < ByteL; m6++)
-                                CSwin[s_Win].Data[i7, l6, m6] = ClearByte[m6];
+                    for (int i = 0, j, k; i < CSwin[s_Win].Rows; i++)
+                        for (j = 0; j < CSwin[s_Win].Columns - Units; j++)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = CSwin[s_Win].Data[i, j + Units, k];
+                    int j1 = CSwin[s_Win].Columns > Units ? CSwin[s_Win].Columns - Units : 0;
+                    for (int i = 0, j, k; i < CSwin[s_Win].Rows; i++)
+                        for (j = j1; j < CSwin[s_Win].Columns; j++)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = ClearByte[k];
                 }
             }
             else if (Direction == 4)    //Scroll Right
@@ -2754,15 +2754,15 @@ namespace IXVEVO
                     CSwin[s_Win].Scroll[1] = CSwin[s_Win].BorderScroll[3];
                 if (CSwin[s_Win].ViewportWidth == CSwin[s_Win].Columns)
                 {
-                    for (int i8 = 0, j7, k7; i8 < CSwin[s_Win].Rows; i8++)
-                        for (j7 = CSwin[s_Win].Columns - 1; j7 > Units - 1; j7--)
-                            for (k7 = 0; k7 < ByteL; k7++)
-                                CSwin[s_Win].Data[i8, j7, k7] = CSwin[s_Win].Data[i8, j7 - Units, k7];
-                    int i9 = CSwin[s_Win].Columns > Units ? Units : CSwin[s_Win].Columns;
-                    for (int j8 = 0, k8, l7; j8 < CSwin[s_Win].Rows; j8++)
-                        for (k8 = 0; k8 < i9; k8++)
-                            for (l7 = 0; l7 < ByteL; l7++)
-                                CSwin[s_Win].Data[j8, k8, l7] = ClearByte[l7];
+                    for (int i = 0, j, k; i < CSwin[s_Win].Rows; i++)
+                        for (j = CSwin[s_Win].Columns - 1; j > Units - 1; j--)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = CSwin[s_Win].Data[i, j - Units, k];
+                    int j1 = CSwin[s_Win].Columns > Units ? Units : CSwin[s_Win].Columns;
+                    for (int i = 0, j, k; i < CSwin[s_Win].Rows; i++)
+                        for (j = 0; j < j1; j++)
+                            for (k = 0; k < ByteL; k++)
+                                CSwin[s_Win].Data[i, j, k] = ClearByte[k];
                 }
             }
                 #endregion
