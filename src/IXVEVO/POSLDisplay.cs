@@ -940,10 +940,10 @@ namespace IXVEVO
             // Past the last column the text wraps, and past the last row the window scrolls up.
             // Each cell is ByteL bytes: up to ByteW character bytes, then the attribute at ByteW.
             int s_Win = CurrentWindow;
-            StringBuilder sTA; int ml, j;
-            byte[,] Send_Data_1;
+            StringBuilder sbData; int ml, j;
+            byte[,] Cell_Data;
             Encoding Eng; byte[] Temp_Eng;
-            int DTA1, DTA2, i;
+            int cellCount, k, i;
             List<byte> Write_Data_O;
             byte[,] Write_Array;
             int iLength = 0, iRow = 0, iColumn = 0; // used to control the loop
@@ -990,7 +990,7 @@ namespace IXVEVO
             if ((strDeviceModel == "LD220" || strDeviceModel == "LCM220") && (acp == 1255 || acp == 862))
                 Data = BIDI.GetRTL(Data);
             
-            sTA = new StringBuilder(Data);
+            sbData = new StringBuilder(Data);
             // Newer LD960/LCM960 firmware with Vietnamese, Hebrew or 852 takes their own byte
             // tables. Each character is replaced by its table index, or index+128 for 1255, before
             // encoding.
@@ -1001,37 +1001,37 @@ namespace IXVEVO
             {
                 for (i = 0; i < Data.Length; i++)
                 {
-                    int ci = sTA[i];
+                    int ci = sbData[i];
                     if (CharacterSet == 1258)
                     {
                         for (j = 0; j < 256; j++)
                             if (ci == Df.VISCII[j])
-                                sTA[i] = Convert.ToChar(j);
+                                sbData[i] = Convert.ToChar(j);
                     }
                     else if (CharacterSet == 1255)
                     {
                         for (j = 0; j < 128; j++)
                             if (ci == Df.CP1255[j])
-                                sTA[i] = Convert.ToChar(j + 128);
+                                sbData[i] = Convert.ToChar(j + 128);
                     }
                     // Characters 536-539 are folded to 350/351/354/355 so that the 1254-style
                     // glyphs the device has are used.
                     switch (ci)
                     {
                         //1255 to 1254
-                        case 538: sTA[i] = Convert.ToChar(354); break;
-                        case 539: sTA[i] = Convert.ToChar(355); break;
-                        case 536: sTA[i] = Convert.ToChar(350); break;  //Ş => S
-                        case 537: sTA[i] = Convert.ToChar(351); break;
+                        case 538: sbData[i] = Convert.ToChar(354); break;
+                        case 539: sbData[i] = Convert.ToChar(355); break;
+                        case 536: sbData[i] = Convert.ToChar(350); break;  //Ş => S
+                        case 537: sbData[i] = Convert.ToChar(351); break;
                     }
                 }
             }
-            // DTA1 counts produced cells. Combining marks join the previous cell, so DTA1 can end
-            // below Data.Length. The array rows past DTA1 stay zero and are ignored.
-            DTA1 = 0; ml = Data.Length; j = ByteL; Send_Data_1 = new byte[Data.Length, ByteL];
-            for (i = 0; i < ml; i++) for (DTA2 = 0; DTA2 < j; DTA2++) Send_Data_1[i, DTA2] = 0;
+            // cellCount counts produced cells. Combining marks join the previous cell, so it can end
+            // below Data.Length. The array rows past cellCount stay zero and are ignored.
+            cellCount = 0; ml = Data.Length; j = ByteL; Cell_Data = new byte[Data.Length, ByteL];
+            for (i = 0; i < ml; i++) for (k = 0; k < j; k++) Cell_Data[i, k] = 0;
             // Tabs are sent as spaces.
-            for (i = 0; i < Data.Length; i++) if (sTA[i] == '\t') sTA[i] = Convert.ToChar(32);
+            for (i = 0; i < Data.Length; i++) if (sbData[i] == '\t') sbData[i] = Convert.ToChar(32);
                 // reAcp, not acp, picks the encoder. On key firmware for LD960/LCM960/TD620 it is
                 // 997, so everything goes out as UTF-16.
                 switch (reAcp)
@@ -1043,12 +1043,12 @@ namespace IXVEVO
                         {
                             // A two-byte Shift-JIS result is folded into one katakana byte. A
                             // single-byte result is copied as is.
-                            Temp_Eng = Eng.GetBytes(sTA[K4].ToString());
+                            Temp_Eng = Eng.GetBytes(sbData[K4].ToString());
                             if(Temp_Eng.Length > 1)
-                                Send_Data_1[DTA1, 0] = PosDisplayTools.toKatakana((char)(Temp_Eng[0] * 0x100 + Temp_Eng[1]));
-                            else for (j = 0; j < Temp_Eng.Length; j++) Send_Data_1[DTA1, j] = Temp_Eng[j];
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K4++; DTA1++;
+                                Cell_Data[cellCount, 0] = PosDisplayTools.toKatakana((char)(Temp_Eng[0] * 0x100 + Temp_Eng[1]));
+                            else for (j = 0; j < Temp_Eng.Length; j++) Cell_Data[cellCount, j] = Temp_Eng[j];
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K4++; cellCount++;
                         }
                         break;
 
@@ -1056,12 +1056,12 @@ namespace IXVEVO
                         int K1 = 0;
                         while (K1 < Data.Length)
                         {
-                            char cw = sTA[K1];
+                            char cw = sbData[K1];
                             byte nc = (byte)(cw & 0xFF);
-                            Send_Data_1[DTA1, 0] = (cw < 0x80) ? nc : PosDisplayTools.UnicodeToCp858(cw);
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
+                            Cell_Data[cellCount, 0] = (cw < 0x80) ? nc : PosDisplayTools.UnicodeToCp858(cw);
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
                             K1++;
-                            DTA1++;
+                            cellCount++;
                         }
                         break;
 
@@ -1070,23 +1070,23 @@ namespace IXVEVO
                         int K2 = 0;
                         while(K2 < Data.Length)
                         {
-                            char ch = sTA[K2];
+                            char ch = sbData[K2];
                             // Values above 64256 (0xFB00, presentation forms) are stored as two
                             // raw bytes. Otherwise one code-page byte is stored, and a following
                             // combining mark is packed into byte 1 of the same cell.
                             if(ch > 64256)
                             {
-                                Send_Data_1[DTA1, 0] = (byte)(ch >> 8);
-                                Send_Data_1[DTA1, 1] = (byte)(ch & 0xFF);
+                                Cell_Data[cellCount, 0] = (byte)(ch >> 8);
+                                Cell_Data[cellCount, 1] = (byte)(ch & 0xFF);
                             }
                             else
                             {
-                                Send_Data_1[DTA1, 0] = Eng.GetBytes(sTA[K2].ToString())[0];
-                                if (K2 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sTA[K2 + 1]))
-                                    Send_Data_1[DTA1, 1] = Eng.GetBytes(sTA[++K2].ToString())[0];
+                                Cell_Data[cellCount, 0] = Eng.GetBytes(sbData[K2].ToString())[0];
+                                if (K2 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sbData[K2 + 1]))
+                                    Cell_Data[cellCount, 1] = Eng.GetBytes(sbData[++K2].ToString())[0];
                             }
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K2++; DTA1++;
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K2++; cellCount++;
                         }
                         break;
 
@@ -1095,7 +1095,7 @@ namespace IXVEVO
                         int K3 = 0;
                         while (K3 < Data.Length)
                         {
-                            char cv = sTA[K3];
+                            char cv = sbData[K3];
                             byte c1 = (byte)(cv >> 8);
                             byte c2 = (byte)(cv & 0xFF);
                             // The result of CheckVietnam decides the layout. 2 stores both bytes
@@ -1104,19 +1104,19 @@ namespace IXVEVO
                             switch (PosDisplayTools.CheckVietnam(c2, c1))
                             {
                                 case 2:
-                                    Send_Data_1[DTA1, 0] = c1;
-                                    Send_Data_1[DTA1, 1] = c2;
+                                    Cell_Data[cellCount, 0] = c1;
+                                    Cell_Data[cellCount, 1] = c2;
                                     break;
                                 case 3:
-                                    Send_Data_1[DTA1, 0] = 0xEE;
-                                    Send_Data_1[DTA1, 1] = c2;
+                                    Cell_Data[cellCount, 0] = 0xEE;
+                                    Cell_Data[cellCount, 1] = c2;
                                     break;
                                 default:
-                                    Send_Data_1[DTA1, 0] = Eng.GetBytes(sTA[K3].ToString())[0];
+                                    Cell_Data[cellCount, 0] = Eng.GetBytes(sbData[K3].ToString())[0];
                                     break;
                             }
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K3++; DTA1++;
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K3++; cellCount++;
                         }
                         break;
 
@@ -1125,18 +1125,18 @@ namespace IXVEVO
                         int K5 = 0;
                         while (K5 < Data.Length)
                         {
-                            Send_Data_1[DTA1, 0] = Eng.GetBytes(sTA[K5].ToString())[0];
+                            Cell_Data[cellCount, 0] = Eng.GetBytes(sbData[K5].ToString())[0];
                             // A base character and up to two combining marks share one cell. For
                             // example, a Thai consonant with a vowel and a tone mark occupies
                             // bytes 0, 1 and 2.
-                            if (K5 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sTA[K5 + 1]))
+                            if (K5 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sbData[K5 + 1]))
                             {
-                                Send_Data_1[DTA1, 1] = Eng.GetBytes(sTA[++K5].ToString())[0];
-                                if (K5 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sTA[K5 + 1]))
-                                    Send_Data_1[DTA1, 2] = Eng.GetBytes(sTA[++K5].ToString())[0];
+                                Cell_Data[cellCount, 1] = Eng.GetBytes(sbData[++K5].ToString())[0];
+                                if (K5 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sbData[K5 + 1]))
+                                    Cell_Data[cellCount, 2] = Eng.GetBytes(sbData[++K5].ToString())[0];
                             }
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K5++; DTA1++;
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K5++; cellCount++;
                         }
                         break;
 
@@ -1144,25 +1144,25 @@ namespace IXVEVO
                         int K6 = 0;
                         while(K6 < Data.Length)
                         {
-                            char cu = sTA[K6];
+                            char cu = sbData[K6];
                             // Each UTF-16 unit is stored low byte first. Up to three units (base
                             // plus two combining marks) fill bytes 0-5, which is exactly ByteW.
-                            Send_Data_1[DTA1, 1] = (byte)(cu >> 8);
-                            Send_Data_1[DTA1, 0] = (byte)(cu & 0xFF);
-                            if (K6 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sTA[K6 + 1]))
+                            Cell_Data[cellCount, 1] = (byte)(cu >> 8);
+                            Cell_Data[cellCount, 0] = (byte)(cu & 0xFF);
+                            if (K6 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sbData[K6 + 1]))
                             {
-                                cu = sTA[++K6];
-                                Send_Data_1[DTA1, 3] = (byte)(cu >> 8);
-                                Send_Data_1[DTA1, 2] = (byte)(cu & 0xFF);
-                                if (K6 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sTA[K6 + 1]))
+                                cu = sbData[++K6];
+                                Cell_Data[cellCount, 3] = (byte)(cu >> 8);
+                                Cell_Data[cellCount, 2] = (byte)(cu & 0xFF);
+                                if (K6 + 1 < Data.Length && PosDisplayTools.CheckCombineWord(sbData[K6 + 1]))
                                 {
-                                    cu = sTA[++K6];
-                                    Send_Data_1[DTA1, 5] = (byte)(cu >> 8);
-                                    Send_Data_1[DTA1, 4] = (byte)(cu & 0xFF);
+                                    cu = sbData[++K6];
+                                    Cell_Data[cellCount, 5] = (byte)(cu >> 8);
+                                    Cell_Data[cellCount, 4] = (byte)(cu & 0xFF);
                                 }
                             }
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K6++; DTA1++;
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K6++; cellCount++;
                         }
                         break;
 
@@ -1171,16 +1171,16 @@ namespace IXVEVO
                         int K7 = 0;
                         while(K7 < Data.Length)
                         {
-                            Temp_Eng = Eng.GetBytes(sTA[K7].ToString());
-                            for (j = 0; j < Temp_Eng.Length; j++) Send_Data_1[DTA1, j] = Temp_Eng[j];
-                            Send_Data_1[DTA1, ByteW] = (byte)Attribute;
-                            K7++; DTA1++;
+                            Temp_Eng = Eng.GetBytes(sbData[K7].ToString());
+                            for (j = 0; j < Temp_Eng.Length; j++) Cell_Data[cellCount, j] = Temp_Eng[j];
+                            Cell_Data[cellCount, ByteW] = (byte)Attribute;
+                            K7++; cellCount++;
                         }
                         break;
             }
 
-            iRow = Send_Data_1.GetLength(0);
-            iColumn = Send_Data_1.GetLength(1);
+            iRow = Cell_Data.GetLength(0);
+            iColumn = Cell_Data.GetLength(1);
             Write_Data_O = new List<byte>();
             // BinaryConversion 1 packs two text cells of hex digits into one byte, high nibble
             // first. 2 packs three decimal digit cells into one byte. For example, "4F" gives 0x4F
@@ -1192,26 +1192,26 @@ namespace IXVEVO
                 switch (BinaryConversion)
                 {
                     case 1: // nibble 
-                        iRow = Send_Data_1.GetLength(0) / 2;  
+                        iRow = Cell_Data.GetLength(0) / 2;  
                         for (i = 0; i < iRow; i++)
                         {
                             for (j = 0; j < iColumn; j++)
                             {
                                 if(j == 0)
                                 {
-                                    Write_Data_O.Add(BinaryConversionNibble(Send_Data_1[2 * i, j],
-                                        Send_Data_1[2 * i + 1, j]));
+                                    Write_Data_O.Add(BinaryConversionNibble(Cell_Data[2 * i, j],
+                                        Cell_Data[2 * i + 1, j]));
                                 }
                                 else 
                                 {
-                                    Write_Data_O.Add(Send_Data_1[2 * i, j]);                                
+                                    Write_Data_O.Add(Cell_Data[2 * i, j]);                                
                                 }
                             }
                         }
-                        DTA1 = iRow;
+                        cellCount = iRow;
                         break;
                     case 2: // decimal
-                        iRow = Send_Data_1.GetLength(0) / 3;
+                        iRow = Cell_Data.GetLength(0) / 3;
                         for (i = 0; i < iRow; i++)
                         {
                             for (j = 0; j < iColumn; j++)
@@ -1219,16 +1219,16 @@ namespace IXVEVO
                                 if (j == 0)
                                 {
                                     Write_Data_O.Add(
-                                        BinaryConversionDecimal(Send_Data_1[3 * i, j], Send_Data_1[3 * i+1, j], Send_Data_1[3 * i+2, j])  
+                                        BinaryConversionDecimal(Cell_Data[3 * i, j], Cell_Data[3 * i+1, j], Cell_Data[3 * i+2, j])  
                                         );
                                 }
                                 else
                                 {
-                                    Write_Data_O.Add(Send_Data_1[3 * i, j]);
+                                    Write_Data_O.Add(Cell_Data[3 * i, j]);
                                 }
                             }
                     }
-                    DTA1 = iRow;
+                    cellCount = iRow;
                         break;
                 }
             }
@@ -1238,7 +1238,7 @@ namespace IXVEVO
                 {
                     for (j = 0; j < iColumn; j++)
                     {
-                        Write_Data_O.Add(Send_Data_1[i, j]);
+                        Write_Data_O.Add(Cell_Data[i, j]);
                     }
                 }
             }
@@ -1252,10 +1252,10 @@ namespace IXVEVO
             }
             win_row = CSwin[s_Win].Data.GetLength(0);
             win_column = CSwin[s_Win].Data.GetLength(1);
-            iLength = 0; iRow = 0; iColumn = 0; LoopIndex = DTA1 - 1; spacebar_supplement = false;
+            iLength = 0; iRow = 0; iColumn = 0; LoopIndex = cellCount - 1; spacebar_supplement = false;
             // Column advances once per cell. When it passes the window width it resets to 0 on the
             // next row, and on the last row the window content scrolls up one row.
-            for (i = 0; i < DTA1; i++, Column++)        //看長度
+            for (i = 0; i < cellCount; i++, Column++)        //看長度
             {
                 if (Column >= win_column)
                 {
