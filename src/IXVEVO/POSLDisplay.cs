@@ -3064,8 +3064,8 @@ namespace IXVEVO
         /// </summary>
         private bool UpdateLD960_V2(byte[] Bin)
         {
-            byte[] cp3 = new byte[] { 0, 9, 6 };
-            byte[] cp4 = new byte[] { 1, 10, 7 };
+            byte[] handshake1 = new byte[] { 0, 9, 6 };
+            byte[] handshake2 = new byte[] { 1, 10, 7 };
             try
             {
                 serial.Close();
@@ -3076,24 +3076,24 @@ namespace IXVEVO
                 if (!serial.Open(sPort, 115200)) return false;
                 if (serial.ReadByte(1, 2000)[0] != 0xBB) return false;
                 serial.SendData(CMD.IspLD9601stcmd, false);
-                serial.SendData(cp3, false);
+                serial.SendData(handshake1, false);
                 serial.CheckComPortBuffSize(2, 2000); serial.ReadByte(2, 500);
-                if (!serial.Check_return(cp4, 0xAA, 1)) return false;
-                byte[] cp6 = new byte[4], cp7 = new byte[1];
+                if (!serial.Check_return(handshake2, 0xAA, 1)) return false;
+                byte[] word = new byte[4], ack = new byte[1];
                 for (int i = 0xFFFC; i >= 0x1C04; i -= 4)
                 {
-                    cp6[0] = Bin[i + 3];
-                    cp6[1] = Bin[i + 2];
-                    cp6[2] = Bin[i + 1];
-                    cp6[3] = Bin[i];
-                    serial.SendData(cp6, false);
-                    serial.Read(ref cp7, 1, 500);
-                    if (cp7[0] != 0xAA) return false;
+                    word[0] = Bin[i + 3];
+                    word[1] = Bin[i + 2];
+                    word[2] = Bin[i + 1];
+                    word[3] = Bin[i];
+                    serial.SendData(word, false);
+                    serial.Read(ref ack, 1, 500);
+                    if (ack[0] != 0xAA) return false;
                     Application.DoEvents();
                 }
-                byte[] cp8 = new byte[8];
-                for (int i = 0; i < 8; i++) cp8[i] = Bin[0x1C03 - i];
-                serial.SendData(cp8, false);
+                byte[] tail = new byte[8];
+                for (int i = 0; i < 8; i++) tail[i] = Bin[0x1C03 - i];
+                serial.SendData(tail, false);
                 return true;
             }
             catch
@@ -3110,38 +3110,38 @@ namespace IXVEVO
         {
             UpdateLD960_V2(IXVEVO.Properties.Resources.HP_v288);
             Application.DoEvents(); Thread.Sleep(7500);
-            byte[] cp2 = new byte[] { 0x1B, 0xEF, 0x4C, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55 };
-            byte[] cp3 = new byte[] { 0, 9, 6 };
-            byte[] cp4 = new byte[] { 1, 10, 7 };
+            byte[] enterBootLoader = new byte[] { 0x1B, 0xEF, 0x4C, 0x41, 0x42, 0x41, 0x55, 0x4c, 0x41, 0x42, 0x41, 0x55 };
+            byte[] handshake1 = new byte[] { 0, 9, 6 };
+            byte[] handshake2 = new byte[] { 1, 10, 7 };
             try
             {
                 serial.Close();
                 if (!serial.Open(sPort, nBaud)) return false;
                 serial.ClearComPortBuff();
-                serial.SendData(cp2, false);  //最關鍵 進入bootloader_v1
+                serial.SendData(enterBootLoader, false);  //最關鍵 進入bootloader_v1
                 Application.DoEvents(); Thread.Sleep(500);
                 int i = 0;
                 for(i = 0; i < 100; i++)
                 {
-                    if (!serial.Check_return(cp3, 0xAA, 1)) continue;
+                    if (!serial.Check_return(handshake1, 0xAA, 1)) continue;
                     if (serial.ReadByte(1, 10000)[0] != 0xAA) continue;
-                    if (!serial.Check_return(cp4, 0xAA, 1)) continue;
+                    if (!serial.Check_return(handshake2, 0xAA, 1)) continue;
                     //進入 Ver 1.0.3 boot_Loader
-                    byte[] blbb = IXVEVO.Properties.Resources.LD960_BootLoader_103;
-                    byte[] cp6 = new byte[4], cp7 = new byte[1];
-                    bool bd = true;
-                    for (int j = 0; j < blbb.Length; j += 4)
+                    byte[] bootLoader = IXVEVO.Properties.Resources.LD960_BootLoader_103;
+                    byte[] word = new byte[4], ack = new byte[1];
+                    bool allAcked = true;
+                    for (int j = 0; j < bootLoader.Length; j += 4)
                     {
-                        cp6[0] = blbb[j];
-                        cp6[1] = blbb[j + 1];
-                        cp6[2] = blbb[j + 2];
-                        cp6[3] = blbb[j + 3];
-                        serial.SendData(cp6, false);
-                        serial.Read(ref cp7, 1, 500);
-                        if (cp7[0] != 0xAA) bd = false;
+                        word[0] = bootLoader[j];
+                        word[1] = bootLoader[j + 1];
+                        word[2] = bootLoader[j + 2];
+                        word[3] = bootLoader[j + 3];
+                        serial.SendData(word, false);
+                        serial.Read(ref ack, 1, 500);
+                        if (ack[0] != 0xAA) allAcked = false;
                         Application.DoEvents();
                     }
-                    if (bd) break;
+                    if (allAcked) break;
                 }
                 if (i == 100) return false;
                 return serial.Check_return(CMD.Update_Success, 0xAA, 1);
@@ -3171,18 +3171,18 @@ namespace IXVEVO
                 }
                 b = b && serial.Check_return(CMD.Erase, 0xAA, 1);
                 if (!b) return false;
-                byte[] Send_Data_2 = new byte[262];
-                Send_Data_2[0] = 1; Send_Data_2[1] = 85; Send_Data_2[2] = 170;
+                byte[] block = new byte[262];
+                block[0] = 1; block[1] = 85; block[2] = 170;
                 for (int j = 0; j < 240; j++)
                 {
-                    Send_Data_2[3] = 0;
+                    block[3] = 0;
                     // Block address for j: 0x10000-256*(j+1), for example j=0 gives 0xFF00.
-                    Send_Data_2[4] = (byte)((0x10000 - 256 * (j + 1)) >> 8);
-                    Send_Data_2[5] = (byte)(0x10000 - 256 * (j + 1));
-                    for (int jj = 0; jj < 256; jj++) Send_Data_2[jj + 6] = Bin[0x10000 - 256 * (j + 1) + jj];
+                    block[4] = (byte)((0x10000 - 256 * (j + 1)) >> 8);
+                    block[5] = (byte)(0x10000 - 256 * (j + 1));
+                    for (int jj = 0; jj < 256; jj++) block[jj + 6] = Bin[0x10000 - 256 * (j + 1) + jj];
                     for (int z = 0; ; z++)
                     {
-                        if (serial.Check_return(Send_Data_2, 0xAA, 1)) break;
+                        if (serial.Check_return(block, 0xAA, 1)) break;
                         else
                         {
                             if (z == 2) return false;
@@ -3295,17 +3295,17 @@ namespace IXVEVO
                 }
                 b = b && serial.Check_return(CMD.Erase, 0xAA, 5);
                 if (!b) return false;
-                byte[] Send_Data_2 = new byte[262];
-                Send_Data_2[0] = 0x01; Send_Data_2[1] = 0x55; Send_Data_2[2] = 0xaa;
+                byte[] block = new byte[262];
+                block[0] = 0x01; block[1] = 0x55; block[2] = 0xaa;
                 for (int j = 0; j < 1984; j++)
                 {
                     for(int z = 0; ;z++)
                     {
-                        Send_Data_2[3] = (byte)((524288 - 256 * (j + 1)) >> 16);
-                        Send_Data_2[4] = (byte)((524288 - 256 * (j + 1)) >> 8);
-                        Send_Data_2[5] = (byte)(524288 - 256 * (j + 1));
-                        for (int jj = 0; jj < 256; jj++) Send_Data_2[jj + 6] = Bin[524288 - 256 * (j + 1) + jj];
-                        if (serial.Check_return(Send_Data_2, 0xAA, 1)) break;
+                        block[3] = (byte)((524288 - 256 * (j + 1)) >> 16);
+                        block[4] = (byte)((524288 - 256 * (j + 1)) >> 8);
+                        block[5] = (byte)(524288 - 256 * (j + 1));
+                        for (int jj = 0; jj < 256; jj++) block[jj + 6] = Bin[524288 - 256 * (j + 1) + jj];
+                        if (serial.Check_return(block, 0xAA, 1)) break;
                         else
                         {
                             if (z == 2) return false;
