@@ -2574,23 +2574,23 @@ namespace IXVEVO
                 int CSMType = CSwin[s_Win].MarqueeType;
                 if (CSMType == 3)
                 {
-                    int CS1 = 0, CS2 = 0, CS3 = 0;
-                    if (CSwin[s_Win].Scroll[1] >= 0) { CS1 = 0; CS2 = View_j; CS3 = View_j + (CSwin[s_Win].ViewportWidth - CSwin[s_Win].Scroll[1]); }
-                    else { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j; CS3 = View_j_WH; }
+                    int sourceColumn = 0, firstColumn = 0, endColumn = 0;
+                    if (CSwin[s_Win].Scroll[1] >= 0) { sourceColumn = 0; firstColumn = View_j; endColumn = View_j + (CSwin[s_Win].ViewportWidth - CSwin[s_Win].Scroll[1]); }
+                    else { sourceColumn = -CSwin[s_Win].Scroll[1]; firstColumn = View_j; endColumn = View_j_WH; }
                     for (V_R = 0; View_i < View_i_WH; View_i++, V_R++)
-                        for (View_j = CS2, V_C = 0; View_j < CS3; View_j++, V_C++)
+                        for (View_j = firstColumn, V_C = 0; View_j < endColumn; View_j++, V_C++)
                             for (int bK = 0; bK < ByteL; bK++)
-                                Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, CS1 + V_C, bK];
+                                Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, sourceColumn + V_C, bK];
                 }
                 else if (CSMType == 4)
                 {
-                    int CS1 = 0, CS2 = 0, CS3 = 0;int n4 = CSwin[s_Win].Columns + CSwin[s_Win].Scroll[1];
-                    if (n4 <= CSwin[s_Win].ViewportWidth) { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j_WH - n4; CS3 = View_j_WH; }
-                    else { CS1 = -CSwin[s_Win].Scroll[1]; CS2 = View_j; CS3 = View_j_WH; }
+                    int sourceColumn = 0, firstColumn = 0, endColumn = 0;int remaining = CSwin[s_Win].Columns + CSwin[s_Win].Scroll[1];
+                    if (remaining <= CSwin[s_Win].ViewportWidth) { sourceColumn = -CSwin[s_Win].Scroll[1]; firstColumn = View_j_WH - remaining; endColumn = View_j_WH; }
+                    else { sourceColumn = -CSwin[s_Win].Scroll[1]; firstColumn = View_j; endColumn = View_j_WH; }
                     for (V_R = 0; View_i < View_i_WH; View_i++, V_R++)
-                        for (View_j = CS2, V_C = 0; View_j < CS3; View_j++, V_C++)
+                        for (View_j = firstColumn, V_C = 0; View_j < endColumn; View_j++, V_C++)
                             for (int bK = 0; bK < ByteL; bK++)
-                                Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, CS1 + V_C, bK];
+                                Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[V_R, sourceColumn + V_C, bK];
                 }
             }
             else
@@ -2603,26 +2603,26 @@ namespace IXVEVO
                 if ((strDeviceModel == "LD220" || strDeviceModel == "LCM220") && (acp == 1255 || acp == 862))
                 {
                     int Scroll_j = CSwin[s_Win].Scroll[1], Width_j = CSwin[s_Win].ViewportWidth;
-                    int Scroll_jj = CSwin[0].Columns - View_j, j1 = 0, j2 = 0, j3 = 0;
+                    int mirroredEnd = CSwin[0].Columns - View_j, firstColumn = 0, endColumn = 0, sourceColumn = 0;
                     if (CSwin[s_Win].MarqueeType == 4)
                     {
-                        int j9 = Width_j - 1; j1 = CSwin[0].Columns - View_j_WH;
-                        j2 = Scroll_j * -1 > j9 ? Scroll_jj : Scroll_jj + Scroll_j;
-                        j3 = Scroll_j * -1 > j9 ? j9 + Win_Column + Scroll_j : j9 + Scroll_j;
+                        int lastOffset = Width_j - 1; firstColumn = CSwin[0].Columns - View_j_WH;
+                        endColumn = Scroll_j * -1 > lastOffset ? mirroredEnd : mirroredEnd + Scroll_j;
+                        sourceColumn = Scroll_j * -1 > lastOffset ? lastOffset + Win_Column + Scroll_j : lastOffset + Scroll_j;
                     }
                     else
                     {
-                        int j4 = Win_Column - Scroll_j > Width_j ? Width_j : Win_Column - Scroll_j;
-                        j2 = Scroll_jj;
+                        int shownWidth = Win_Column - Scroll_j > Width_j ? Width_j : Win_Column - Scroll_j;
+                        endColumn = mirroredEnd;
                         if (Scroll_j < 0)
                         {
-                            if (Scroll_j * -1 >= Width_j) { j1 = CSwin[0].Columns - View_j_WH; j3 = Win_Column + j4 + Scroll_j - 1; }
-                            else { j1 = j2 + Scroll_j; j3 = Win_Column - 1; }
+                            if (Scroll_j * -1 >= Width_j) { firstColumn = CSwin[0].Columns - View_j_WH; sourceColumn = Win_Column + shownWidth + Scroll_j - 1; }
+                            else { firstColumn = endColumn + Scroll_j; sourceColumn = Win_Column - 1; }
                         }
-                        else { j1 = j2 - j4; j3 = j4 + Scroll_j - 1; }
+                        else { firstColumn = endColumn - shownWidth; sourceColumn = shownWidth + Scroll_j - 1; }
                     }
                     for (View_i = View_Row, D_R = V_R; View_i < View_H_TT; View_i++, D_R++)
-                        for (View_j = j1, D_C = j3; View_j < j2; View_j++, D_C--)
+                        for (View_j = firstColumn, D_C = sourceColumn; View_j < endColumn; View_j++, D_C--)
                             for (int bK = 0; bK < ByteL; bK++)
                                 Temp_Display_Data[View_i, View_j, bK] = New_Display_Data[View_i, View_j, bK] = CSwin[s_Win].Data[D_R, D_C, bK];
                 }
